@@ -101,6 +101,35 @@ namespace CeeThreeDeeFree
 		}
 
 		// 
+		// BATCH EXPORT SURFACES
+		// 
+		//
+		public void BatchExportSurfaces()
+		{
+			Document doc = App.DocumentManager.MdiActiveDocument;
+			CivilDocument civDoc = CivilApplication.ActiveDocument;
+			Editor ed = doc.Editor;
+
+			// Every surface's slope bands go to <folder>\<surface name>.xml; nothing is written
+			// unless the folder already exists.
+			string folder = PromptUserString("Folder to export the surfaces' slope analysis bands to");
+			if (folder == null || !System.IO.Directory.Exists(folder))
+			{
+				ed.WriteMessage("\nFolder not found: " + folder);
+				return;
+			}
+
+			int fileCount = 0;
+			foreach (ObjectId surfaceId in civDoc.GetSurfaceIds())
+			{
+				string surfaceName = ((CivSurf)surfaceId.GetObject(OpenMode.ForRead)).Name;
+				WriteSlopeAnalysisBandsToXml(surfaceId, System.IO.Path.Combine(folder, surfaceName + ".xml"));
+				fileCount++;
+			}
+			ed.WriteMessage("\n" + fileCount.ToString() + " surfaces exported to " + folder);
+		}
+
+		// 
 		// FINDS PROSPECTIVE DETENTION BASIN
 		//
 		//
@@ -188,12 +217,52 @@ namespace CeeThreeDeeFree
 						List<Polyline> polylines = new List<Polyline>();
 						foreach (ObjectId contourId in contourIds)
 						{
-
+							polylines.Add((Polyline)tr_1.GetObject(contourId, OpenMode.ForWrite));
 						}
 
+						// The closed contour around the picked point is the basin's outline; the
+						// other contours at the rim elevation are erased.
+						Polyline basin = polylines.FirstOrDefault(p => p.Closed && PolylineEncloses(p, point));
+						foreach (Polyline contour in polylines)
+						{
+							if (contour != basin)
+							{
+								contour.Erase();
+							}
+						}
+						tr_1.Commit();
+
+						if (basin != null)
+						{
+							ed.WriteMessage("\nBasin found: rim elevation = " + averageValue.ToString() + ", area = " + basin.Area.ToString());
+						}
+						else
+						{
+							ed.WriteMessage("\nNo basin found around the picked point");
+						}
+						looping = true;
 					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// Tests the point against the polyline's vertices in plan; each edge that a ray from the
+		/// point in the +X direction crosses flips the answer.
+		/// </summary>
+		private static bool PolylineEncloses(Polyline polyline, Point3d point)
+		{
+			bool inside = false;
+			for (int i = 0, j = polyline.NumberOfVertices - 1; i < polyline.NumberOfVertices; j = i++)
+			{
+				Point2d a = polyline.GetPoint2dAt(i);
+				Point2d b = polyline.GetPoint2dAt(j);
+				if ((a.Y > point.Y) != (b.Y > point.Y) && point.X < (b.X - a.X) * (point.Y - a.Y) / (b.Y - a.Y) + a.X)
+				{
+					inside = !inside;
+				}
+			}
+			return inside;
 		}
 
 
@@ -299,6 +368,54 @@ namespace CeeThreeDeeFree
 					}
 				}
 				tr.Commit();
+			}
+		}
+
+		// 
+		//SWITCH VOLUME SURFACES
+		//
+		//
+		public void SwitchVolumeSurfaces()
+		{
+			Document doc = App.DocumentManager.MdiActiveDocument;
+			Database db = doc.Database;
+			Editor editor = App.DocumentManager.MdiActiveDocument.Editor;
+			PromptSelectionOptions opts = new PromptSelectionOptions();
+			opts.MessageForAdding = "\nSelect volume surfaces to switch, other objects will be filtered";
+			PromptSelectionResult selResult = editor.GetSelection(opts);
+			if (selResult.Status == PromptStatus.OK)
+			{
+				int switchedCount = 0;
+				using (Transaction tr = db.TransactionManager.StartTransaction())
+				{
+					foreach (ObjectId id in selResult.Value.GetObjectIds())
+					{
+						Entity ent = (Entity)tr.GetObject(id, OpenMode.ForRead);
+						if (ent.GetType() == typeof(TinVolumeSurface))
+						{
+							// A volume surface's base and comparison surfaces are fixed when it is
+							// created, so the switched surface is a new one that takes over the old
+							// one's name, style and layer.
+							TinVolumeSurface volumeSurface = (TinVolumeSurface)tr.GetObject(id, OpenMode.ForWrite);
+							VolumeSurfaceProperties volumeProperties = volumeSurface.GetVolumeProperties();
+							string surfaceName = volumeSurface.Name;
+							ObjectId styleId = volumeSurface.StyleId;
+							string layer = volumeSurface.Layer;
+							volumeSurface.Erase();
+
+							ObjectId switchedId = TinVolumeSurface.Create(surfaceName, volumeProperties.ComparisonSurface, volumeProperties.BaseSurface, styleId);
+							TinVolumeSurface switchedSurface = (TinVolumeSurface)tr.GetObject(switchedId, OpenMode.ForWrite);
+							switchedSurface.Layer = layer;
+							switchedCount++;
+						}
+					}
+					tr.Commit();
+				}
+				editor.WriteMessage("\n" + switchedCount.ToString() + " volume surfaces switched");
+			}
+			else
+			{
+				editor.WriteMessage("There are no entities preselected");
 			}
 		}
 
