@@ -337,6 +337,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
             obj.database = null;
         }
 
+        public ObjectId GetObjectId(bool createIfNotFound, Handle objHandle, int identifier)
+        {
+            return IdOfHandle(objHandle.Value);
+        }
+
         internal ObjectId IdOfHandle(long handle)
         {
             return byHandle.TryGetValue(handle, out DBObject obj) ? obj.ObjectId : ObjectId.Null;

@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Xunit;
+
+// The stand-in host keeps one active document and one command line, as the host does.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CeeThreeDeeFree.Tests
+{
+    /// <summary>
+    /// Opens drawings in the stand-in host and runs commands there with their answers as input.
+    /// </summary>
+    internal static class Stand
+    {
+        /// <summary>
+        /// Opens a drawing, given as the entries of its "Objects" list, as the active document.
+        /// </summary>
+        internal static Document Open(string objects)
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".dwg");
+            File.WriteAllText(path, "{\"Objects\": [" + objects.Replace('\'', '"') + "]}");
+            return Application.DocumentManager.Open(path);
+        }
+
+        /// <summary>
+        /// Runs the command with each answer as one line of input, and gives what it printed.
+        /// </summary>
+        internal static string Run(Action command, params string[] answers)
+        {
+            TextReader input = Console.In;
+            TextWriter output = Console.Out;
+            var printed = new StringWriter();
+            Console.SetIn(new StringReader(string.Join("\n", answers) + "\n"));
+            Console.SetOut(printed);
+            try
+            {
+                command();
+            }
+            finally
+            {
+                Console.SetIn(input);
+                Console.SetOut(output);
+            }
+            return printed.ToString();
+        }
+
+        /// <summary>
+        /// The active drawing's object with this handle.
+        /// </summary>
+        internal static T Get<T>(string handle) where T : DBObject
+        {
+            Database db = Application.DocumentManager.MdiActiveDocument.Database;
+            return (T)db.GetObjectId(false, new Handle(Convert.ToInt64(handle, 16)), 0).GetObject(OpenMode.ForRead);
+        }
+    }
+}
