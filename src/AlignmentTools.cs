@@ -112,7 +112,30 @@ namespace CeeThreeDeeFree
                     int stageDeltaStart = 0;
                     bool deltaIsEntered = false;
                     if (pickedpoly.GetType() == typeof(Polyline2d))
-                    { }
+                    {
+                        is2DPoly = true;
+                        int vertCount = 0;
+                        Polyline2d poly2d = (Polyline2d)pickedpoly;
+                        foreach (ObjectId id in poly2d)
+                        {
+                            Vertex2d vert2d = (Vertex2d)trans.GetObject(id, OpenMode.ForRead);
+                            poly.AddVertexAt(vertCount, new Point2d(vert2d.Position.X, vert2d.Position.Y), 0, 0, 0);
+                            vertCount++;
+                        }
+                        btr.AppendEntity(poly);
+                        trans.AddNewlyCreatedDBObject(poly, true);
+                    }
+                    if (pickedpoly.GetType() == typeof(Polyline))
+                    {
+                        is2DPoly = true;
+                        Polyline polyLw = (Polyline)pickedpoly;
+                        for (int vertCount = 0; vertCount < polyLw.NumberOfVertices; vertCount++)
+                        {
+                            poly.AddVertexAt(vertCount, polyLw.GetPoint2dAt(vertCount), 0, 0, 0);
+                        }
+                        btr.AppendEntity(poly);
+                        trans.AddNewlyCreatedDBObject(poly, true);
+                    }
                     if (pickedpoly.GetType() == typeof(Polyline3d))
                     {
                         is3DPoly = true;
@@ -136,7 +159,9 @@ namespace CeeThreeDeeFree
                     }
 
 
-                    if (is3DPoly)
+                    // Every polyline input sets is2DPoly, so the 2D inputs take the same tangent
+                    // detection as the 3D one.
+                    if (is2DPoly)
                     {
                         // At least four vertices are needed, giving three segments, before any
                         // tangent or delta comparison can run.
@@ -299,9 +324,15 @@ namespace CeeThreeDeeFree
 
                         }
 
+                        // A tangent run still open when the loop ends runs to the last vertex; for a
+                        // straight polyline it is the whole polyline.
+                        if (isTan)
+                        {
+                            newAlign.Entities.AddFixedLine(start, poly.GetPoint3dAt(poly.NumberOfVertices - 1));
+                        }
                     }
 
-
+                    trans.Commit();
                 }
             }
         }

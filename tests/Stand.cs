@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using Autodesk.AutoCAD.ApplicationServices;
+using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Autodesk.AutoCAD.DatabaseServices;
 using Xunit;
 
@@ -44,6 +47,33 @@ namespace CeeThreeDeeFree.Tests
                 Console.SetOut(output);
             }
             return printed.ToString();
+        }
+
+        /// <summary>
+        /// Runs the command; once the dialog it opens shows, the dialog is handed to drive.
+        /// </summary>
+        internal static string RunWithDialog<TForm>(Action command, Action<TForm> drive, params string[] answers) where TForm : Form
+        {
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    TForm form = System.Windows.Forms.Application.OpenForms.OfType<TForm>().FirstOrDefault(f => f.Visible);
+                    if (form == null) return;
+                    timer.Stop();
+                    drive(form);
+                };
+                timer.Start();
+                return Run(command, answers);
+            }
+        }
+
+        /// <summary>
+        /// The dialog's control with this name.
+        /// </summary>
+        internal static T Control<T>(Form form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true).Single();
         }
 
         /// <summary>

@@ -194,7 +194,7 @@ namespace Autodesk.Civil.DatabaseServices.Styles
 
     public abstract class StyleBase : DBObject
     {
-        [JsonProperty] public string Name { get; set; }
+        [JsonProperty(Order = -3)] public string Name { get; set; }
 
         /// <summary>
         /// Copies the styles into the other drawing. With Override a style of the same kind and

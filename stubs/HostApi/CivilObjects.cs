@@ -250,14 +250,14 @@ namespace Autodesk.Civil.DatabaseServices
 
     public class PartFamily : DBObject
     {
-        [JsonProperty] public string Name { get; set; }
+        [JsonProperty(Order = -3)] public string Name { get; set; }
         [JsonProperty] public string Description { get; set; }
         [JsonProperty] public DomainType Domain { get; set; }
     }
 
     public class PartsList : DBObject
     {
-        [JsonProperty] public string Name { get; set; }
+        [JsonProperty(Order = -3)] public string Name { get; set; }
         [JsonProperty("PartFamilies")] private List<ObjectId> families = new List<ObjectId>();
 
         public ObjectIdCollection GetPartFamilyIdsByDomain(DomainType domain)

@@ -20,7 +20,7 @@ namespace Autodesk.Civil.DatabaseServices
     /// </summary>
     public abstract class Entity : Curve
     {
-        [JsonProperty] public string Name { get; set; } = "";
+        [JsonProperty(Order = -3)] public string Name { get; set; } = "";
         [JsonProperty] public string Description { get; set; } = "";
         [JsonProperty] public ObjectId StyleId { get; set; }
         internal override List<Segment> Segments => new List<Segment>();

@@ -172,7 +172,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public abstract class Entity : DBObject
     {
-        [JsonProperty] public string Layer { get; set; } = "0";
+        [JsonProperty(Order = -2)] public string Layer { get; set; } = "0";
         [JsonProperty] public Color Color { get; set; } = Color.FromColorIndex(ColorMethod.ByLayer, 256);
 
         public ObjectId LayerId

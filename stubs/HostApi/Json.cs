@@ -113,9 +113,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return value.ToString("R", CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// Reads an array of numbers, which a state kept in memory holds as raw text.
+        /// </summary>
         private static double[] Numbers(JsonReader reader)
         {
-            return JArray.Load(reader).Select(v => (double)v).ToArray();
+            JArray numbers = reader.TokenType == JsonToken.Raw ? JArray.Parse((string)reader.Value) : JArray.Load(reader);
+            return numbers.Select(v => (double)v).ToArray();
         }
 
         private sealed class Point3dConverter : JsonConverter<Point3d>

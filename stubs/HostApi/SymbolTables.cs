@@ -22,7 +22,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public abstract class SymbolTableRecord : DBObject
     {
-        [JsonProperty] public string Name { get; set; }
+        [JsonProperty(Order = -3)] public string Name { get; set; }
     }
 
     /// <summary>
@@ -119,7 +119,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public abstract class ObjectContext : DBObject
     {
-        [JsonProperty] public string Name { get; set; }
+        [JsonProperty(Order = -3)] public string Name { get; set; }
 
         /// <summary>
         /// The number of this context's ObjectId.
