@@ -210,7 +210,9 @@ namespace Autodesk.Civil.DatabaseServices
 
         private static Polygon Outline(Curve curve)
         {
-            List<Coordinate> ring = curve.Segments.Select(s => new Coordinate(s.Start.X, s.Start.Y)).ToList();
+            List<Segment> segments = curve.Segments;
+            List<Coordinate> ring = segments.Select(s => new Coordinate(s.Start.X, s.Start.Y)).ToList();
+            if (!curve.Closed) ring.Add(new Coordinate(segments.Last().End.X, segments.Last().End.Y));
             ring.Add(ring[0]);
             return new GeometryFactory().CreatePolygon(ring.ToArray());
         }
