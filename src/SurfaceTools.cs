@@ -220,9 +220,10 @@ namespace CeeThreeDeeFree
 							polylines.Add((Polyline)tr_1.GetObject(contourId, OpenMode.ForWrite));
 						}
 
-						// The closed contour around the picked point is the basin's outline; the
-						// other contours at the rim elevation are erased.
-						Polyline basin = polylines.FirstOrDefault(p => p.Closed && PolylineEncloses(p, point));
+						// The innermost closed contour around the picked point is the basin's
+						// outline (the rim's outer slope closes around it too); the other contours
+						// at the rim elevation are erased.
+						Polyline basin = polylines.Where(p => p.Closed && PolylineEncloses(p, point)).OrderBy(p => p.Area).FirstOrDefault();
 						foreach (Polyline contour in polylines)
 						{
 							if (contour != basin)
