@@ -56,5 +56,37 @@ namespace CeeThreeDeeFree.Tests
 
             Assert.Equal(3, CivilApplication.ActiveDocument.GetSurfaceIds().Count);
         }
+
+        private const string VolumeSurfaces = Surfaces + @",
+            {'Type': 'TinVolumeSurface', 'Handle': '50', 'Name': 'EG-FG', 'Layer': 'V-EG-FG', 'StyleId': '31', 'VolumeProperties': {'BaseSurface': '40', 'ComparisonSurface': '41'}},
+            {'Type': 'TinVolumeSurface', 'Handle': '51', 'Name': 'EG-Pad', 'StyleId': '30', 'VolumeProperties': {'BaseSurface': '40', 'ComparisonSurface': '42'}}";
+
+        private static string[] Compared(string name)
+        {
+            VolumeSurfaceProperties properties = VolumeSurface(name).GetVolumeProperties();
+            return new[] { properties.BaseSurface, properties.ComparisonSurface }.Select(id => ((Surface)id.GetObject(OpenMode.ForRead)).Name).ToArray();
+        }
+
+        [Fact]
+        public void SwitchSwapsBaseAndComparisonOfTheSelectedVolumeSurfaces()
+        {
+            Stand.Open(VolumeSurfaces);
+            string printed = Stand.Run(new Commands().CTD_SWTICHVOLUMESURFACES, "50 40 51");
+
+            Assert.Contains("2 volume surfaces switched", printed);
+            Assert.Equal(new[] { "FG", "EG" }, Compared("EG-FG"));
+            Assert.Equal(new[] { "Pad", "EG" }, Compared("EG-Pad"));
+            Assert.Equal("V-EG-FG", VolumeSurface("EG-FG").Layer);
+            Assert.Equal(Stand.Get<DBObject>("31").ObjectId, VolumeSurface("EG-FG").StyleId);
+            Assert.Equal(5, CivilApplication.ActiveDocument.GetSurfaceIds().Count);
+        }
+
+        [Fact]
+        public void SwitchWithoutASelectionSaysSo()
+        {
+            Stand.Open(VolumeSurfaces);
+            Assert.Contains("There are no entities preselected", Stand.Run(new Commands().CTD_SWTICHVOLUMESURFACES, "*Cancel*"));
+            Assert.Equal(new[] { "EG", "FG" }, Compared("EG-FG"));
+        }
     }
 }
