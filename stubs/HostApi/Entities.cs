@@ -429,13 +429,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
         [JsonProperty] public Point3d Location { get; set; }
         [JsonProperty] public double TextHeight { get; set; } = 2.5;
 
-        public string Text => Strip(Contents).Replace("\\P", "\r\n");
+        public string Text => Strip(Contents, false);
 
         /// <summary>
-        /// Drops format codes and braces; paragraph breaks stay as \P, and escaped characters
-        /// become themselves.
+        /// Drops format codes and braces. As contents, paragraph breaks stay \P and escaped
+        /// characters stay escaped; as text, they become a line break and the characters.
         /// </summary>
-        internal static string Strip(string contents)
+        internal static string Strip(string contents, bool asContents)
         {
             var text = new StringBuilder();
             for (int i = 0; i < contents.Length; i++)
@@ -449,9 +449,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 }
                 char code = contents[++i];
                 int end = contents.IndexOf(';', i);
-                if (code == 'P') text.Append("\\P");
-                else if (code == '~') text.Append('\u00A0');
-                else if ("\\{}".IndexOf(code) >= 0) text.Append(code);
+                if (code == 'P') text.Append(asContents ? "\\P" : "\r\n");
+                else if (code == '~') text.Append(asContents ? "\\~" : "\u00A0");
+                else if ("\\{}".IndexOf(code) >= 0) text.Append(asContents ? "\\" + code : code.ToString());
                 else if (code == 'S' && end > 0) text.Append(contents.Substring(i + 1, end - i - 1).Replace('^', '/').Replace('#', '/'));
                 if ("SfFcCHWQTAp".IndexOf(code) >= 0 && end > 0) i = end;
             }
@@ -517,7 +517,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// </summary>
         public void RemoveAllFormatting()
         {
-            if (IsAll) Contents = MText.Strip(Contents).Replace("\\", "\\\\").Replace("\\\\P", "\\P").Replace("{", "\\{").Replace("}", "\\}");
+            if (IsAll) Contents = MText.Strip(Contents, true);
         }
     }
 
