@@ -372,14 +372,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         /// <summary>
-        /// Reads a drawing: a JSON object whose "Objects" entries each give an object's "Type",
-        /// its "Handle" in hexadecimal and its state. The tables, model space and layer "0" are
-        /// added when the file leaves them out.
+        /// Reads a drawing in place of what the database held: a JSON object whose "Objects"
+        /// entries each give an object's "Type", its "Handle" in hexadecimal and its state. The
+        /// tables, model space and layer "0" are added when the file leaves them out.
         /// </summary>
         public void ReadDwgFile(string fileName, FileOpenMode mode, bool allowCPConversion, string password)
         {
             if (!File.Exists(fileName)) throw new Exception(ErrorStatus.FileNotFound);
             JObject root = JObject.Parse(File.ReadAllText(fileName));
+            foreach (DBObject obj in objects.ToList()) Remove(obj);
+            lastHandle = 0;
             Filename = fileName;
             var entries = new List<KeyValuePair<DBObject, JObject>>();
             foreach (JObject entry in root["Objects"] ?? new JArray())
@@ -394,6 +396,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 Cannoscale = root["Cannoscale"]?.ToObject<ObjectId>(Json.Serializer) ?? ObjectId.Null;
             }
             AddDefaults();
+        }
+
+        /// <summary>
+        /// The stand-in reads a drawing file whole, so there is no input left to close.
+        /// </summary>
+        public void CloseInput(bool closeFile)
+        {
         }
 
         public void SaveAs(string fileName, DwgVersion version)
