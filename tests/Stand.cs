@@ -69,6 +69,28 @@ namespace CeeThreeDeeFree.Tests
         }
 
         /// <summary>
+        /// Runs the command; each dialog it opens, WinForms' own message boxes and folder browsers
+        /// too, is handed in turn to the next drive once it shows.
+        /// </summary>
+        internal static string RunWithDialogs(Action command, params Action<Form>[] drives)
+        {
+            int next = 0;
+            Form driven = null;
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    Form form = System.Windows.Forms.Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.Visible && f != driven);
+                    if (form == null || next == drives.Length) return;
+                    driven = form;
+                    drives[next++](form);
+                };
+                timer.Start();
+                return Run(command);
+            }
+        }
+
+        /// <summary>
         /// The dialog's control with this name.
         /// </summary>
         internal static T Control<T>(Form form, string name) where T : Control

@@ -77,6 +77,20 @@ namespace CeeThreeDeeFree.XrefRenamer
         #region TAB 2 LOGIC
         //Tab 2 Logic
 
+        //Button Clicks
+
+        private void buttonApplyChanges_Click(object sender, RoutedEventArgs e)
+        {
+            viewModel.ApplyReferenceChanges();
+            statusBar.Text = viewModel.StatusMessage;
+        }
+
+        private void buttonFindReplace_Click(object sender, RoutedEventArgs e)
+        {
+            viewModel.FindReplaceReferences();
+            statusBar.Text = viewModel.StatusMessage;
+        }
+
         //Right Click Methods
 
         private void rightclickEditSelectedPaths_Click(object sender, RoutedEventArgs e)
@@ -101,6 +115,15 @@ namespace CeeThreeDeeFree.XrefRenamer
 
         private void rightclickEditSelectedReferenceNames_Click(object sender, RoutedEventArgs e)
         {
+            string referenceName = Tools.PromptUserString("New name for the selected references");
+            if (!string.IsNullOrEmpty(referenceName))
+            {
+                foreach (var cellInfo in referenceList.SelectedCells)
+                {
+                    ((DrawingReference)cellInfo.Item).ReferenceName = referenceName;
+                }
+            }
+            statusBar.Text = viewModel.StatusMessage;
         }
         #endregion
 

@@ -204,8 +204,78 @@ namespace CeeThreeDeeFree.XrefRenamer
 
         }
 
+        /// <summary>
+        /// Asks at the command line for the text to find and its replacement, and replaces it in
+        /// every listed reference's path; the drawings change only when Apply Changes is pressed.
+        /// </summary>
         public void FindReplaceReferences()
         {
+            string findText = Tools.PromptUserString("Text to find in the reference paths");
+            if (string.IsNullOrEmpty(findText))
+            {
+                statusMessage = "No text to find was given";
+                return;
+            }
+            string replaceText = Tools.PromptUserString("Text to replace it with") ?? "";
+            int changed = 0;
+            foreach (DrawingReference dr in refsToEdit.Where(r => r.DrawingPath.Contains(findText)))
+            {
+                dr.DrawingPath = dr.DrawingPath.Replace(findText, replaceText);
+                changed++;
+            }
+            statusMessage = changed.ToString() + " reference paths changed. Press Apply Changes to save them to the drawings";
+        }
+
+        /// <summary>
+        /// Writes each listed reference's path and name into the xref it was read from and saves
+        /// its host drawing. The references of a host are matched to its xrefs in the order that
+        /// GetXrefs read them from the host's xref graph, since their names may have changed. A
+        /// path that names a folder keeps the xref's file name inside that folder.
+        /// </summary>
+        public void ApplyReferenceChanges()
+        {
+            int savedDrawings = 0;
+            foreach (var hostRefs in refsToEdit.GroupBy(r => r.HostDrawing))
+            {
+                string hostPath = hostRefs.Key.DrawingPath;
+                List<DrawingReference> refList = hostRefs.ToList();
+                using (Database db = new Database(false, true))
+                {
+                    try
+                    {
+                        db.ReadDwgFile(hostPath, FileOpenMode.OpenForReadAndAllShare, false, null);
+                        db.CloseInput(true);
+                        XrefGraph xg = db.GetHostDwgXrefGraph(true);
+                        using (Transaction tr = db.TransactionManager.StartTransaction())
+                        {
+                            int refIndex = 0;
+                            for (int i = 0; i < xg.NumNodes && refIndex < refList.Count; i++)
+                            {
+                                XrefGraphNode xgn = xg.GetXrefNode(i);
+                                if (xgn.IsNested || xgn.Database != null) continue;
+                                DrawingReference dr = refList[refIndex++];
+                                BlockTableRecord reference = (BlockTableRecord)tr.GetObject(xgn.BlockTableRecordId, OpenMode.ForWrite);
+                                string newPath = dr.DrawingPath;
+                                if (Directory.Exists(Path.Combine(Path.GetDirectoryName(hostPath), newPath)))
+                                {
+                                    newPath = Path.Combine(newPath, Path.GetFileName(reference.PathName));
+                                }
+                                reference.PathName = newPath;
+                                reference.Name = dr.ReferenceName;
+                            }
+                            tr.Commit();
+                        }
+                        db.SaveAs(hostPath, DwgVersion.Current);
+                        savedDrawings++;
+                    }
+                    catch (System.Exception ex)
+                    {
+                        statusMessage = "Failed to apply changes to " + hostPath + " - " + ex.Message;
+                        return;
+                    }
+                }
+            }
+            statusMessage = "Reference changes saved to " + savedDrawings.ToString() + " drawings";
         }
 
         
