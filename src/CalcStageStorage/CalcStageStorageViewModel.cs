@@ -460,17 +460,17 @@ namespace CeeThreeDeeFree.CalcStageStorage
 
 					double incrementCalculated = Convert.ToDouble(textlines[subcnt * 3 + 4 + subcnt - i].Text);
 					double calcArea = incrementCalculated;
-					// The running total only starts once the list holds two entries, so the first
-					// two rows keep their own increment as the cumulative value. storageCalcs is
-					// never cleared here, so a second call adds onto the previous results.
-					if (storageCalcs.Count > 1)
+					// The running total adds the row read before, so only the first row keeps its
+					// own increment as the cumulative value. storageCalcs is never cleared here,
+					// so a second call adds onto the previous results.
+					if (storageCalcs.Count > 0)
 					{
 						calcArea = incrementCalculated + storageCalcs[storageCalcs.Count - 1].CalcAreaCumulative;
 					}
 
 					double incrementVolumeCalculated = Convert.ToDouble(textlines[subcnt * 4 + 5 + subcnt - i].Text);
 					double calcVolume = incrementVolumeCalculated;
-					if (storageCalcs.Count > 1)
+					if (storageCalcs.Count > 0)
 					{
 						calcVolume = incrementVolumeCalculated + storageCalcs[storageCalcs.Count - 1].CalcVolumeCumulative;
 					}
