@@ -82,7 +82,7 @@ namespace CeeThreeDeeFree.Tests
         }
 
         [Fact]
-        public void CancelledPicksAreReported()
+        public void SurfacePickAndCancelledPicksAreReported()
         {
             Stand.Run(() => Call("GetBasinPolyline"), "*Cancel*");
             Assert.Equal("Basin Polyline Selected as invalid", viewModel.StatusMessage);
