@@ -85,11 +85,9 @@ namespace Autodesk.Civil.DatabaseServices
             List<Segment> segments = Segments;
             double distance = station - StartingStation;
             Point3d on = Segment.PointAtDistance(segments, distance);
-            Point3d ahead = Segment.PointAtDistance(segments, Math.Min(distance + 1e-6, Length));
-            Point3d behind = Segment.PointAtDistance(segments, Math.Max(distance - 1e-6, 0));
-            double dx = ahead.X - behind.X, dy = ahead.Y - behind.Y, norm = Math.Sqrt(dx * dx + dy * dy);
-            easting = on.X + offset * dy / norm;
-            northing = on.Y - offset * dx / norm;
+            Vector2d direction = Segment.DirectionAtDistance(segments, distance);
+            easting = on.X + offset * direction.Y;
+            northing = on.Y - offset * direction.X;
         }
 
         /// <summary>
@@ -102,13 +100,11 @@ namespace Autodesk.Civil.DatabaseServices
             List<Segment> segments = Segments;
             double distance = Segment.DistanceAtPoint(segments, point);
             Point3d foot = Segment.PointAtDistance(segments, distance);
-            Point3d ahead = Segment.PointAtDistance(segments, Math.Min(distance + 1e-6, Length));
-            Point3d behind = Segment.PointAtDistance(segments, Math.Max(distance - 1e-6, 0));
-            double dx = ahead.X - behind.X, dy = ahead.Y - behind.Y, norm = Math.Sqrt(dx * dx + dy * dy);
-            double along = ((easting - foot.X) * dx + (northing - foot.Y) * dy) / norm;
+            Vector2d direction = Segment.DirectionAtDistance(segments, distance);
+            double along = (easting - foot.X) * direction.X + (northing - foot.Y) * direction.Y;
             if ((distance <= 1e-9 && along < -1e-9) || (distance >= Length - 1e-9 && along > 1e-9)) throw new PointNotOnEntityException();
             station = StartingStation + distance;
-            offset = ((easting - foot.X) * dy - (northing - foot.Y) * dx) / norm;
+            offset = (easting - foot.X) * direction.Y - (northing - foot.Y) * direction.X;
         }
 
         /// <summary>

@@ -103,6 +103,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return t <= 1 ? t : (Math.Abs(turn) - Math.Abs(Sweep) < 2 * Math.PI - Math.Abs(turn) ? 1 : 0);
         }
 
+        /// <summary>
+        /// The unit plan direction of travel at the fraction t of the segment.
+        /// </summary>
+        internal Vector2d DirectionAt(double t)
+        {
+            if (Bulge == 0) return new Vector2d((End.X - Start.X) / Chord, (End.Y - Start.Y) / Chord);
+            double angle = StartAngle + Sweep * t;
+            return new Vector2d(-Math.Sin(angle) * Math.Sign(Sweep), Math.Cos(angle) * Math.Sign(Sweep));
+        }
+
         internal double PlanDistanceTo(Point3d point)
         {
             Point3d on = PointAt(ParameterOf(point));
@@ -151,6 +161,28 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 travelled += segment.Length;
             }
             throw new Exception(ErrorStatus.InvalidInput);
+        }
+
+        /// <summary>
+        /// The unit plan direction of travel at the distance; at a joint, halfway between the
+        /// directions of the segments that meet there.
+        /// </summary>
+        internal static Vector2d DirectionAtDistance(List<Segment> segments, double distance)
+        {
+            double travelled = 0, x = 0, y = 0;
+            foreach (Segment segment in segments)
+            {
+                if (segment.Length > 0 && distance >= travelled - 1e-9 && distance <= travelled + segment.Length + 1e-9)
+                {
+                    Vector2d direction = segment.DirectionAt(Math.Max(0, Math.Min(1, (distance - travelled) / segment.Length)));
+                    x += direction.X;
+                    y += direction.Y;
+                }
+                travelled += segment.Length;
+            }
+            double norm = Math.Sqrt(x * x + y * y);
+            if (norm == 0) throw new Exception(ErrorStatus.InvalidInput);
+            return new Vector2d(x / norm, y / norm);
         }
 
         internal static double DistanceAtPoint(List<Segment> segments, Point3d point)
