@@ -373,8 +373,8 @@ namespace CeeThreeDeeFree.FindReplaceObjects
                         foreach (ObjectId oid in userSelection)
                         {
                             DBObject dbo = oid.GetObject(OpenMode.ForRead);
-                            // Exact type comparison against the base Surface type.
-                            if (dbo.GetType() == typeof(Surface))
+                            // Surface is abstract, so any kind of surface is taken.
+                            if (dbo is Surface)
                             {
                                 ed.WriteMessage("\n" + functionid + "::Added = " + oid.ToString() + "Type: = " + dbo.GetType()?.ToString());
                                 grabbedTargetObjects.Add(oid);
