@@ -25,6 +25,14 @@ namespace Host
                 return 2;
             }
 
+            // An assembly that a module needs and that isn't loaded yet is found beside the module.
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+            {
+                string file = new AssemblyName(e.Name).Name + ".dll";
+                string path = Modules().Select(m => Path.Combine(Path.GetDirectoryName(m), file)).FirstOrDefault(File.Exists);
+                return path == null ? null : Assembly.LoadFrom(path);
+            };
+
             var commands = new Dictionary<string, MethodInfo>(StringComparer.OrdinalIgnoreCase);
             foreach (Type type in Modules().SelectMany(Types))
             {
