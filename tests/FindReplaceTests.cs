@@ -139,5 +139,22 @@ namespace CeeThreeDeeFree.Tests
             Assert.Equal(second, Description("21"));
             Assert.Equal(surface, Name("23"));
         }
+
+        [Fact]
+        public void ReplaceAllAfterARejectedStartNumberRenamesEachObjectOnce()
+        {
+            Stand.Open(Drawing);
+            Replace(form =>
+            {
+                Stand.Control<CheckBox>(form, "checkBox_addPrefix").Checked = true;
+                Stand.Control<TextBox>(form, "textBox_addPrefix").Text = "N-";
+                Stand.Control<CheckBox>(form, "checkBox_pointRenumbering").Checked = true;
+                Stand.Control<TextBox>(form, "textBox_startNumber").Text = "one";
+                Stand.Control<Button>(form, "button_replaceAll").PerformClick();
+                Stand.Control<TextBox>(form, "textBox_startNumber").Text = "1";
+            });
+
+            Assert.Equal("N-PR-Ground", Name("23"));
+        }
     }
 }

@@ -95,6 +95,7 @@ namespace CeeThreeDeeFree.FindReplaceObjects
             findReplace.addsuffix_text = textBox_addSuffix.Text;
 
             //Get Objects to change
+            findReplace.objectsToRename.Clear();
             for (int i = 0; i < checkedListBox_objectTypes.Items.Count; i++)
             {
                 if (checkedListBox_objectTypes.GetItemChecked(i))
