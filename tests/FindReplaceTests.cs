@@ -24,7 +24,10 @@ namespace CeeThreeDeeFree.Tests
             {'Type': 'Pipe', 'Handle': '2A', 'Name': 'EX-P1', 'NetworkId': '29'},
             {'Type': 'Structure', 'Handle': '2B', 'Name': 'EX-S1', 'NetworkId': '29'},
             {'Type': 'Corridor', 'Handle': '2C', 'Name': 'EX-Corridor'},
-            {'Type': 'Assembly', 'Handle': '2D', 'Name': 'EX-Assembly'}";
+            {'Type': 'Assembly', 'Handle': '2D', 'Name': 'EX-Assembly'},
+            {'Type': 'Alignment', 'Handle': '2E', 'Name': 'Lane'},
+            {'Type': 'Site', 'Handle': '2F', 'Name': 'Lot'},
+            {'Type': 'Network', 'Handle': '30', 'Name': 'Sewer'}";
 
         private static readonly string[] Named = { "22", "23", "24", "25", "26", "27", "28", "29", "2A", "2B", "2C", "2D" };
 
@@ -84,7 +87,7 @@ namespace CeeThreeDeeFree.Tests
         }
 
         [Fact]
-        public void PickedObjectsAloneAreRenamedWhileTheDialogHides()
+        public void PickedObjectsAloneAreRenamedOnceWhileTheDialogHides()
         {
             Stand.Open(Drawing);
             var shown = new List<bool>();
@@ -92,13 +95,15 @@ namespace CeeThreeDeeFree.Tests
             {
                 form.VisibleChanged += (sender, e) => shown.Add(form.Visible);
                 Stand.Control<Button>(form, "button_pickobjects").PerformClick();
+                Stand.Control<CheckBox>(form, "checkBox_addPrefix").Checked = true;
+                Stand.Control<TextBox>(form, "textBox_addPrefix").Text = "N-";
             }, "20 24 26 28 2A 2B");
 
             Assert.Equal(new[] { false, true, false }, shown);
             Assert.Equal("Find Replace Complete...6 Objects Renamed", label);
-            Assert.Equal("PR-TREE", Description("20"));
+            Assert.Equal("N-PR-TREE", Description("20"));
             Assert.Equal("EX-POST", Description("21"));
-            Assert.Equal(new[] { "EX-Trees", "EX-Ground", "PR-Volume", "EX-Road", "PR-Road EG", "EX-Site", "PR-Kerb", "EX-Storm", "PR-P1", "PR-S1", "EX-Corridor", "EX-Assembly" }, Array.ConvertAll(Named, Name));
+            Assert.Equal(new[] { "EX-Trees", "EX-Ground", "N-PR-Volume", "EX-Road", "N-PR-Road EG", "EX-Site", "N-PR-Kerb", "EX-Storm", "N-PR-P1", "N-PR-S1", "EX-Corridor", "EX-Assembly" }, Array.ConvertAll(Named, Name));
         }
 
         [Fact]

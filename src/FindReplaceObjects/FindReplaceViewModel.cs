@@ -529,10 +529,8 @@ namespace CeeThreeDeeFree.FindReplaceObjects
                     {
                         using (Alignment alignment = alignmentId.GetObject(OpenMode.ForWrite) as Alignment)
                         {
-                            // When working from a selection, the same userSelection is scanned
-                            // once per alignment. Each pass adds the matched ids to
-                            // grabbedTargetObjects again, so the collection grows with the number
-                            // of alignments.
+                            // When working from a selection, userSelection is scanned and its
+                            // profiles renamed on the first alignment's pass only.
                             if (changeEntireDrawing)
                             {
                                 grabbedTargetObjects = alignment.GetProfileIds();
@@ -577,6 +575,7 @@ namespace CeeThreeDeeFree.FindReplaceObjects
                                     }
                                 }
                             }
+                            if (!changeEntireDrawing) break;
                         }
                     }
 
@@ -691,8 +690,8 @@ namespace CeeThreeDeeFree.FindReplaceObjects
                 try
                 {
                     // Pipes are reached through their networks. The entire-drawing case takes each
-                    // network's pipe ids in turn, while the selection case rescans userSelection
-                    // for every network.
+                    // network's pipe ids in turn, while the selection case scans userSelection on
+                    // the first network's pass only.
                     ObjectIdCollection pipenetworkIds = civildoc.GetPipeNetworkIds();
                     foreach (ObjectId networkId in pipenetworkIds)
                     {
@@ -742,6 +741,7 @@ namespace CeeThreeDeeFree.FindReplaceObjects
                                     }
                                 }
                             }
+                            if (!changeEntireDrawing) break;
                         }
                     }
                 }
@@ -776,8 +776,8 @@ namespace CeeThreeDeeFree.FindReplaceObjects
                 try
                 {
                     // Structures are reached through their networks in the same way as pipes:
-                    // per-network ids for the whole drawing, or a rescan of userSelection per
-                    // network.
+                    // per-network ids for the whole drawing, or one scan of userSelection on the
+                    // first network's pass.
                     ObjectIdCollection pipenetworkIds = civildoc.GetPipeNetworkIds();
                     foreach (ObjectId networkId in pipenetworkIds)
                     {
@@ -827,6 +827,7 @@ namespace CeeThreeDeeFree.FindReplaceObjects
                                     }
                                 }
                             }
+                            if (!changeEntireDrawing) break;
                         }
                     }
 
@@ -1060,6 +1061,7 @@ namespace CeeThreeDeeFree.FindReplaceObjects
                                     }
                                 }
                             }
+                            if (!changeEntireDrawing) break;
                         }
                     }
 
