@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.Civil.ApplicationServices;
@@ -33,14 +32,6 @@ namespace CeeThreeDeeFree.Tests
             viewModel = new CalcStageStorageViewModel();
         }
 
-        /// <summary>
-        /// Runs one of the view model's internal methods, as the palette does.
-        /// </summary>
-        private void Call(string method, params object[] args)
-        {
-            typeof(CalcStageStorageViewModel).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(viewModel, args);
-        }
-
         private static Surface Surface(string name)
         {
             return CivilApplication.ActiveDocument.GetSurfaceIds().Cast<ObjectId>().Select(id => (Surface)id.GetObject(OpenMode.ForRead)).SingleOrDefault(s => s.Name == name);
@@ -52,18 +43,18 @@ namespace CeeThreeDeeFree.Tests
         /// </summary>
         private string Generate()
         {
-            Stand.Run(() => Call("GetBasinPolyline"), "20");
+            Stand.Run(() => viewModel.GetBasinPolyline(), "20");
             viewModel.BasinPolylineElevationOverride = 8;
-            Call("GetBasinMinMaxElevations", 1);
+            viewModel.GetBasinMinMaxElevations(1);
             viewModel.StorageInterval = 1.5;
-            Call("CalculateRanges", true);
-            return Stand.Run(() => Call("GenerateStageStorage", "Pond", true));
+            viewModel.CalculateRanges(true);
+            return Stand.Run(() => viewModel.GenerateStageStorage("Pond", true));
         }
 
         [Fact]
         public void BasinPickGivesTheElevationsInsideItAndARecommendedInterval()
         {
-            string printed = Stand.Run(() => Call("GetBasinPolyline"), "21", "20");
+            string printed = Stand.Run(() => viewModel.GetBasinPolyline(), "21", "20");
 
             Assert.Contains("The selected object is not a Polyline.", printed);
             Assert.Equal("Basin Polyline Valid. Elevation = 9", viewModel.StatusMessage);
@@ -71,51 +62,51 @@ namespace CeeThreeDeeFree.Tests
             Assert.Equal(new[] { "Deep", "Ground" }, viewModel.TinSurfaces.Select(s => s.Name));
 
             // Only the bottom vertex lies inside; the polyline is higher, so it is the maximum.
-            Call("GetBasinMinMaxElevations", 1);
-            Call("CalculateRecommendedInterval");
+            viewModel.GetBasinMinMaxElevations(1);
+            viewModel.CalculateRecommendedInterval();
             Assert.Equal(new[] { 4.0, 9.0, 0.1 }, new[] { viewModel.BasinMinElevation, viewModel.BasinMaxElevation, viewModel.StorageInterval });
             Assert.Equal("Ground", viewModel.BasinSurface.Name);
 
-            Call("GetBasinMinMaxElevations", 0);
-            Call("CalculateRecommendedInterval");
+            viewModel.GetBasinMinMaxElevations(0);
+            viewModel.CalculateRecommendedInterval();
             Assert.Equal(new[] { -41.0, 9.0, 0.5 }, new[] { viewModel.BasinMinElevation, viewModel.BasinMaxElevation, viewModel.StorageInterval });
         }
 
         [Fact]
         public void SurfacePickAndCancelledPicksAreReported()
         {
-            Stand.Run(() => Call("GetBasinPolyline"), "*Cancel*");
+            Stand.Run(() => viewModel.GetBasinPolyline(), "*Cancel*");
             Assert.Equal("Basin Polyline Selected as invalid", viewModel.StatusMessage);
             Assert.Null(viewModel.BasinPolyline);
 
-            Stand.Run(() => Call("PickBasinSurfaceFromModel"), "41");
+            Stand.Run(() => viewModel.PickBasinSurfaceFromModel(), "41");
             Assert.Equal("Basin surface Valid: Deep", viewModel.StatusMessage);
-            Stand.Run(() => Call("PickBasinSurfaceFromModel"), "*Cancel*");
+            Stand.Run(() => viewModel.PickBasinSurfaceFromModel(), "*Cancel*");
             Assert.Equal("No Basin Surface Selected", viewModel.StatusMessage);
         }
 
         [Fact]
         public void RangesStepDownFromTheBasinLevelToTheBottom()
         {
-            Stand.Run(() => Call("GetBasinPolyline"), "20");
-            Call("GetBasinMinMaxElevations", 1);
+            Stand.Run(() => viewModel.GetBasinPolyline(), "20");
+            viewModel.GetBasinMinMaxElevations(1);
             viewModel.StorageInterval = 2;
-            Call("CalculateRanges", true);
+            viewModel.CalculateRanges(true);
             Assert.Equal(new[] { 9.0, 7, 5, 4 }, viewModel.StorageIntervals);
             Assert.Equal("4 Total ranges will be calculated", viewModel.StatusMessage);
 
             // Too small an interval is raised to 0.01, then widened to keep to about 200 ranges.
             viewModel.StorageInterval = 0;
-            Call("CalculateRanges", true);
+            viewModel.CalculateRanges(true);
             Assert.Equal(5.0 / 199, viewModel.StorageInterval, 9);
             Assert.InRange(viewModel.StorageIntervals.Count, 200, 201);
             Assert.Equal(new[] { 9.0, 4 }, new[] { viewModel.StorageIntervals.First(), viewModel.StorageIntervals.Last() });
 
             viewModel.StorageInterval = 5;
-            Call("CalculateRanges", true);
+            viewModel.CalculateRanges(true);
             Assert.Empty(viewModel.StorageIntervals);
             Assert.Equal("Not Enough Elevation Difference to Generate Ranges", viewModel.StatusMessage);
-            Call("GenerateStageStorage", "Pond", false);
+            viewModel.GenerateStageStorage("Pond", false);
             Assert.Equal("Not enough Storage Intervals to Calcualte Stage Storage", viewModel.StatusMessage);
             Assert.Null(Surface("Pond_waterlevel"));
         }
@@ -142,7 +133,7 @@ namespace CeeThreeDeeFree.Tests
             var tableStyle = (TableStyle)CivilApplication.ActiveDocument.Styles.TableStyles.SurfaceElevationTableStyles.Single().GetObject(OpenMode.ForRead);
             Assert.Equal(5, tableStyle.ColumnStyles.Count);
 
-            var sent = (Queue<string>)typeof(Document).GetField("SentInput", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(doc);
+            var sent = doc.SentInput;
             Assert.Equal(new[] { "_AECCADDSURFACELEGENDTABLE", "l", "e", "d", "-100000,-100000" }, sent);
         }
 

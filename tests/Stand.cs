@@ -50,22 +50,12 @@ namespace CeeThreeDeeFree.Tests
         }
 
         /// <summary>
-        /// Runs the command; once the dialog it opens shows, the dialog is handed to drive.
+        /// Runs the command with the answers; once the dialog it opens shows, the dialog is
+        /// handed to drive.
         /// </summary>
         internal static string RunWithDialog<TForm>(Action command, Action<TForm> drive, params string[] answers) where TForm : Form
         {
-            using (var timer = new Timer { Interval = 100 })
-            {
-                timer.Tick += (sender, e) =>
-                {
-                    TForm form = System.Windows.Forms.Application.OpenForms.OfType<TForm>().FirstOrDefault(f => f.Visible);
-                    if (form == null) return;
-                    timer.Stop();
-                    drive(form);
-                };
-                timer.Start();
-                return Run(command, answers);
-            }
+            return WithDialogs(() => Run(command, answers), form => drive((TForm)form));
         }
 
         /// <summary>
@@ -73,6 +63,11 @@ namespace CeeThreeDeeFree.Tests
         /// too, is handed in turn to the next drive once it shows.
         /// </summary>
         internal static string RunWithDialogs(Action command, params Action<Form>[] drives)
+        {
+            return WithDialogs(() => Run(command), drives);
+        }
+
+        private static string WithDialogs(Func<string> run, params Action<Form>[] drives)
         {
             int next = 0;
             Form driven = null;
@@ -86,7 +81,7 @@ namespace CeeThreeDeeFree.Tests
                     drives[next++](form);
                 };
                 timer.Start();
-                return Run(command);
+                return run();
             }
         }
 
