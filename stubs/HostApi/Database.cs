@@ -50,7 +50,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public static ObjectId Null => new ObjectId();
         public bool IsNull => value == 0;
-        public bool IsValid => Find() != null;
         public bool IsErased => Find()?.IsErased ?? false;
         public Handle Handle => Find()?.Handle ?? new Handle();
         public Database Database => Find()?.Database;

@@ -20,12 +20,10 @@ namespace Autodesk.AutoCAD.EditorInput
         internal Keyword(string globalName, string displayName)
         {
             GlobalName = globalName;
-            LocalName = globalName;
             DisplayName = displayName;
         }
 
         public string GlobalName { get; }
-        public string LocalName { get; }
         public string DisplayName { get; }
     }
 
@@ -155,11 +153,6 @@ namespace Autodesk.AutoCAD.EditorInput
         public SelectionFilter(TypedValue[] value)
         {
             values = value;
-        }
-
-        public TypedValue[] GetFilter()
-        {
-            return values;
         }
 
         internal bool Accepts(DBObject obj)
@@ -306,11 +299,6 @@ namespace Autodesk.AutoCAD.EditorInput
         public PromptSelectionResult SelectImplied()
         {
             return new PromptSelectionResult(PromptStatus.Error, null);
-        }
-
-        public PromptSelectionResult GetSelection()
-        {
-            return GetSelection(new PromptSelectionOptions(), null);
         }
 
         public PromptSelectionResult GetSelection(SelectionFilter filter)

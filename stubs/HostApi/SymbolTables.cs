@@ -131,7 +131,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         [JsonProperty] public double PaperUnits { get; set; } = 1;
         [JsonProperty] public double DrawingUnits { get; set; } = 1;
-        public double Scale => PaperUnits / DrawingUnits;
     }
 
     public class ObjectContextManager
