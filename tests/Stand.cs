@@ -23,8 +23,16 @@ namespace CeeThreeDeeFree.Tests
         internal static Document Open(string objects)
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".dwg");
-            File.WriteAllText(path, "{\"Objects\": [" + objects.Replace('\'', '"') + "]}");
+            Write(path, objects);
             return Application.DocumentManager.Open(path);
+        }
+
+        /// <summary>
+        /// Writes a drawing file holding these entries of its "Objects" list, quoted with ' or ".
+        /// </summary>
+        internal static void Write(string path, string objects)
+        {
+            File.WriteAllText(path, "{\"Objects\": [" + objects.Replace('\'', '"') + "]}");
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace CeeThreeDeeFree.Tests
         {
             string path = Path.Combine(folder, name);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, "{\"Objects\": [" + objects.Replace('\'', '"') + "]}");
+            Stand.Write(path, objects);
         }
 
         /// <summary>
