@@ -144,7 +144,7 @@ namespace CeeThreeDeeFree.Tests
             Generate();
             viewModel.GetElevationTableData(keepGeneratedSurfaces);
 
-            Assert.Equal(new[] { "8-6.5 0-1.5 120 180 90 135", "6.5-5 1.5-3 50 60 40 45", "5-4 3-4 10 10 5 5" }, viewModel.StorageCalcs.Select(c =>
+            Assert.Equal(new[] { "6.5-8 0-1.5 120 180 90 135", "5-6.5 1.5-3 50 60 40 45", "4-5 3-4 10 10 5 5" }, viewModel.StorageCalcs.Select(c =>
                 c.ElevationRangeBottom + "-" + c.ElevationRangeTop + " " + c.DepthRangeBottom + "-" + c.DepthRangeTop + " " + c.CalcArea + " " + c.CalcAreaCumulative + " " + c.CalcVolume + " " + c.CalcVolumeCumulative));
             Assert.Empty(CivilApplication.ActiveDocument.GetLegendTableIds());
             Assert.Equal(keepGeneratedSurfaces, Surface("Pond") != null);
@@ -164,7 +164,8 @@ namespace CeeThreeDeeFree.Tests
             Assert.Equal(new[] { 5, 5 }, new[] { table.Rows.Count, table.Columns.Count });
             Assert.Equal("STAGE STORAGE - Pond", table.Cells[0, 0].Value);
             Assert.Equal("AREA ft²", table.Cells[1, 2].Value);
-            Assert.Equal(new object[] { "6.5", "1.5 - 0", "180", "90", "135" }, Enumerable.Range(0, 5).Select(c => table.Cells[2, c].Value));
+            Assert.Equal(new object[] { "8", "1.5 - 0", "180", "90", "135" }, Enumerable.Range(0, 5).Select(c => table.Cells[2, c].Value));
+            Assert.Equal(new object[] { "8", "6.5", "5" }, Enumerable.Range(2, 3).Select(r => table.Cells[r, 0].Value));
         }
     }
 }

@@ -450,9 +450,9 @@ namespace CeeThreeDeeFree.CalcStageStorage
 					// Columns are read back to front (subcnt - i) so the deepest row comes first;
 					// each column block starts subcnt + 1 texts after the previous one, hence the
 					// +2, +3, +4, +5 offsets.
-					double bottomElevation = basinPolylineElevationOverride - Convert.ToDouble(textlines[subcnt + 2 + subcnt - i].Text);
+					double bottomElevation = basinPolylineElevationOverride - Convert.ToDouble(textlines[subcnt * 2 + 3 + subcnt - i].Text);
 
-					double topElevation = basinPolylineElevationOverride - Convert.ToDouble(textlines[subcnt * 2 + 3 + subcnt - i].Text);
+					double topElevation = basinPolylineElevationOverride - Convert.ToDouble(textlines[subcnt + 2 + subcnt - i].Text);
 
 					double depthBottom = Convert.ToDouble(textlines[subcnt + 2 + subcnt - i].Text);
 					double depthTop = Convert.ToDouble(textlines[subcnt * 2 + 3 + subcnt - i].Text);
