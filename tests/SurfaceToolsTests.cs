@@ -156,7 +156,7 @@ namespace CeeThreeDeeFree.Tests
         }
 
         [Fact]
-        public void SurfaceStatsListTinAndVolumeSurfacesWithTheirProperties()
+        public void SurfaceStatsPaletteShowsEachSurfacesFiguresInItsColumns()
         {
             Stand.Open(@"
                 {'Type': 'TinSurface', 'Handle': '40', 'Name': 'EG', 'Points': [[0, 0, 1], [10, 0, 2], [0, 10, 3], [10, 10, 4]], 'Triangles': [[0, 1, 3], [0, 3, 2]]},
@@ -164,17 +164,17 @@ namespace CeeThreeDeeFree.Tests
                 {'Type': 'TinVolumeSurface', 'Handle': '51', 'Name': 'FG-EG', 'IsOutOfDate': true}");
             var list = new SurfaceStatsViewModel().SurfaceList;
 
-            SurfaceResult tin = list[0];
-            Assert.Equal("EG", tin.SurfaceName);
-            Assert.Equal(new[] { 4, 1, 4, 2.5 }, new[] { tin.GeneralSurfaceProperties.NumberOfPoints, tin.GeneralSurfaceProperties.MinimumElevation,
-                tin.GeneralSurfaceProperties.MaximumElevation, tin.GeneralSurfaceProperties.MeanElevation });
-            Assert.Equal(2, tin.TinSurfaceProperties.NumberOfTriangles);
-            Assert.Equal(100, tin.TerrainSurfaceProperties.SurfaceArea2D, 9);
-            Assert.Equal(100 * Math.Sqrt(1.05), tin.TerrainSurfaceProperties.SurfaceArea3D, 9);
-            Assert.Equal("EG-FG", list[1].SurfaceName);
-            Assert.Equal(179.75, list[1].VolumeSurfaceProperties.UnadjustedNetVolume);
-            Assert.Equal("FG-EG(NEEDS REBUILD)", list[2].SurfaceName);
-            Assert.Null(list[2].VolumeSurfaceProperties);
+            // Each row as the palette's columns bind it: a path of members, empty past a null.
+            XNamespace wpf = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
+            string[] paths = XDocument.Load("SurfaceStatsUserControl.xaml").Descendants(wpf + "DataGridTextColumn")
+                .Select(c => c.Attribute("Binding").Value.Replace("{Binding ", "").TrimEnd('}')).ToArray();
+            Func<SurfaceResult, string> row = r => string.Join("|", paths.Select(p => p.Split('.').Aggregate((object)r, (o, m) => o?.GetType().GetProperty(m).GetValue(o))));
+            Assert.Equal(new[]
+            {
+                "EG|TinSurface|4|1|2.5|4|2|100|102.469507659596|||",
+                "EG-FG|TinVolumeSurface|0|0|0|0|0|||120.5|300.25|179.75",
+                "FG-EG(NEEDS REBUILD)|TinVolumeSurface||||||||||"
+            }, list.Select(row));
         }
     }
 }
