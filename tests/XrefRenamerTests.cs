@@ -23,7 +23,7 @@ namespace CeeThreeDeeFree.Tests
             Stand.Open("");
             string xrefs = Path.Combine(folder, "xrefs");
             Write("host.dwg", @"
-                {'Type': 'BlockTableRecord', 'Handle': '20', 'Name': 'Base', 'IsFromExternalReference': true, 'PathName': '" + Path.Combine(xrefs, "base.dwg") + @"'},
+                {'Type': 'BlockTableRecord', 'Handle': '20', 'Name': 'Base', 'IsFromExternalReference': true, 'PathName': 'xrefs\\base.dwg'},
                 {'Type': 'BlockTableRecord', 'Handle': '21', 'Name': 'Roads', 'IsFromExternalReference': true, 'IsFromOverlayReference': true, 'PathName': 'xrefs\\roads.dwg'},
                 {'Type': 'BlockTableRecord', 'Handle': '22', 'Name': 'Survey', 'IsFromExternalReference': true, 'PathName': 'survey\\survey.dwg'}");
             Write("xrefs/base.dwg", "{'Type': 'BlockTableRecord', 'Handle': '20', 'Name': 'Grid', 'IsFromExternalReference': true, 'PathName': '" + Path.Combine(xrefs, "grid.dwg") + "'}");
@@ -64,7 +64,7 @@ namespace CeeThreeDeeFree.Tests
 
         private string Describe(DrawingReference r)
         {
-            return r.HostDrawing.DrawingName + ": " + r.ReferenceName + " " + r.DrawingPath.Replace(folder, "~") + (r.IsOverlay ? " overlay" : "") + (r.IsNested ? " nested" : "") + " " + r.Status;
+            return r.HostDrawing + ": " + r.ReferenceName + " " + r.DrawingPath.Replace(folder, "~") + (r.IsOverlay ? " overlay" : "") + (r.IsNested ? " nested" : "") + " " + r.Status;
         }
 
         [Fact]
@@ -72,13 +72,13 @@ namespace CeeThreeDeeFree.Tests
         {
             Stand.RunWithDialogs(() => viewModel.GetDwgsToEdit(SearchOption.TopDirectoryOnly), ChooseFolder(folder));
 
-            Assert.Equal(new[] { "host.dwg" }, viewModel.DwgsToEdit.Select(d => d.DrawingName));
+            Assert.Equal(new[] { "host.dwg" }, viewModel.DwgsToEdit.Select(d => d.ToString()));
             Assert.StartsWith("1 drawings found", viewModel.StatusMessage);
 
             viewModel.GetRefsToEdit(false);
             Assert.Equal(new[]
             {
-                "host.dwg: Base ~/xrefs/base.dwg Resolved",
+                "host.dwg: Base xrefs\\base.dwg Resolved",
                 "host.dwg: Roads xrefs\\roads.dwg overlay Resolved",
                 "host.dwg: Survey survey\\survey.dwg File Not Found"
             }, viewModel.RefsToEdit.Select(Describe));
@@ -102,7 +102,7 @@ namespace CeeThreeDeeFree.Tests
             viewModel.GetRefsToEdit(false);
             Assert.Equal(new[]
             {
-                "host.dwg: Base ~/xrefs/base.dwg Resolved",
+                "host.dwg: Base xrefs\\base.dwg Resolved",
                 "host.dwg: Roads-2025 xrefs\\roads.dwg overlay Resolved",
                 "host.dwg: Survey ~/xrefs/survey.dwg Resolved"
             }, viewModel.RefsToEdit.Select(Describe));
@@ -131,7 +131,7 @@ namespace CeeThreeDeeFree.Tests
             viewModel.GetRefsToEdit(false);
             Assert.Equal(new[]
             {
-                "host.dwg: Base ~/refs/base.dwg File Not Found",
+                "host.dwg: Base refs\\base.dwg File Not Found",
                 "host.dwg: Roads refs\\roads.dwg overlay File Not Found",
                 "host.dwg: Survey survey\\survey.dwg File Not Found"
             }, viewModel.RefsToEdit.Select(Describe));

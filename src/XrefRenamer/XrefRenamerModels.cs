@@ -51,6 +51,15 @@ namespace CeeThreeDeeFree.XrefRenamer
             isXref = isXref_;
 
         }
+
+        /// <summary>
+        /// The drawing list and the references' host column show the drawing's name.
+        /// </summary>
+        public override string ToString()
+        {
+            return drawingName;
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         private void OnPropertyChanged(string propertyName)

@@ -362,7 +362,7 @@ namespace CeeThreeDeeFree.XrefRenamer
                                             if (j < 2)
                                             {
                                                 //Only create a file object as needed (for nested xrefs)
-                                                dwgsToEditXrefs.Add(new DrawingFile(refList[i - j - 1].ReferenceName, refList[i - j - 1].DrawingPath, true, true));
+                                                dwgsToEditXrefs.Add(new DrawingFile(refList[i - j - 1].ReferenceName, Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file.DrawingPath), refList[i - j - 1].DrawingPath)), true, true));
                                             }
                                             parentFile = dwgsToEditXrefs.Last();
                                         }
