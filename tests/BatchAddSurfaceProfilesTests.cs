@@ -10,7 +10,8 @@ namespace CeeThreeDeeFree.Tests
 {
     public class BatchAddSurfaceProfilesTests
     {
-        // EG rises from 10 to 20 along Main (x 0 to 100); FG is flat at 5; Side runs along y = 40.
+        // EG rises from 10 to 20 along Main (x 0 to 100), and by 0.05 a unit north; FG is flat at 5;
+        // Side runs along y = 40.
         private const string Drawing = @"
             {'Type': 'ProfileStyle', 'Handle': '30', 'Name': 'Existing Ground'},
             {'Type': 'ProfileStyle', 'Handle': '31', 'Name': 'Design'},
@@ -22,7 +23,7 @@ namespace CeeThreeDeeFree.Tests
                 'ProfileView': {'LayerName': 'C-PVIEW', 'Modifier': 'Prefix', 'ModifierValue': '*-'}}}},
             {'Type': 'Alignment', 'Handle': '50', 'Name': 'Main', 'Entities': [{'EntityId': 1, 'StartPoint': [0,0], 'EndPoint': [100,0]}]},
             {'Type': 'Alignment', 'Handle': '51', 'Name': 'Side', 'Entities': [{'EntityId': 1, 'StartPoint': [0,40], 'EndPoint': [50,40]}]},
-            {'Type': 'TinSurface', 'Handle': '40', 'Name': 'EG', 'Points': [[0,-10,10],[100,-10,20],[100,50,20],[0,50,10]], 'Triangles': [[0,1,2],[0,2,3]]},
+            {'Type': 'TinSurface', 'Handle': '40', 'Name': 'EG', 'Points': [[0,-10,9.5],[100,-10,19.5],[100,50,22.5],[0,50,12.5]], 'Triangles': [[0,1,2],[0,2,3]]},
             {'Type': 'TinSurface', 'Handle': '41', 'Name': 'FG', 'Points': [[0,-10,5],[100,-10,5],[100,50,5],[0,50,5]], 'Triangles': [[0,1,2],[0,2,3]]},
             {'Type': 'TinVolumeSurface', 'Handle': '42', 'Name': 'EG-FG'}";
 
@@ -54,12 +55,15 @@ namespace CeeThreeDeeFree.Tests
 
             viewModel.AlignmentsToAdd[0].IsSelected = true;
             viewModel.ProfilesToAdd[1].CreateProfile = false;
+            viewModel.ProfilesToAdd[0].ProfileOffset = 5;
             viewModel.CreateSurfaceProfiles(true);
 
             Assert.Equal("1 profiles created on 1 Alignments", viewModel.StatusMessage);
             Profile profile = Profiles("50").Single();
             Assert.Equal(new[] { "Main-EG", "C-PROF-EX-EG", "Design" }, new[] { profile.Name, profile.Layer, ((ProfileStyle)profile.StyleId.GetObject(OpenMode.ForRead)).Name });
             Assert.Equal(Stand.Get<DBObject>("40").ObjectId, profile.DataSourceId);
+            // Sampled 5 to the right of Main, at y = -5.
+            Assert.Equal(new[] { 9.75, 19.75 }, new[] { profile.elevations.First().Y, profile.elevations.Last().Y });
             Assert.Empty(Profiles("51"));
         }
 
@@ -87,13 +91,13 @@ namespace CeeThreeDeeFree.Tests
             viewModel.CreateMultipleProfileViews(0);
 
             Assert.Equal("2 profile views created for 2 Alignments", viewModel.StatusMessage);
-            // Main's profiles span 5 to 20 and Side's 5 to 15, ten times exaggerated.
+            // Main's profiles span 5 to 20 and Side's 5 to 17, ten times exaggerated.
             ProfileView main = ProfileViews("50").Single(), side = ProfileViews("51").Single();
             Assert.Equal(new[] { "Main_PV_1", "Side_PV_1" }, new[] { main.Name, side.Name });
             Assert.Equal(new Point3d(10, 1000, 0), main.Bounds.Value.MinPoint);
             Assert.Equal(new Point3d(110, 1150, 0), main.Bounds.Value.MaxPoint);
             Assert.Equal(new Point3d(10, 1200, 0), side.Bounds.Value.MinPoint);
-            Assert.Equal(new Point3d(60, 1300, 0), side.Bounds.Value.MaxPoint);
+            Assert.Equal(new Point3d(60, 1320, 0), side.Bounds.Value.MaxPoint);
             Assert.True(((LayerTable)Stand.Get<Alignment>("50").Database.LayerTableId.GetObject(OpenMode.ForRead)).Has("Main_PV_1-C-PVIEW"));
 
             viewModel.CreateMultipleProfileViews(0);

@@ -509,7 +509,7 @@ namespace CeeThreeDeeFree.BatchAddSurfaceProfiles
                                     ObjectId profileLabelSetStyle = civdoc.Styles.LabelSetStyles.ProfileLabelSetStyles[0];
 
                                     //Create the profile
-                                    ObjectId profileId = Profile.CreateFromSurface(ProfileName, alignment.AlignmentID, profile.SurfaceToProfileId, newlayerid, profile.ProfileStyle.Id, profileLabelSetStyle);
+                                    ObjectId profileId = Profile.CreateFromSurface(ProfileName, alignment.AlignmentID, profile.SurfaceToProfileId, newlayerid, profile.ProfileStyle.Id, profileLabelSetStyle, profile.ProfileOffset);
 
                                     tr.Commit();
 

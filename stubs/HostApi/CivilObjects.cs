@@ -140,10 +140,10 @@ namespace Autodesk.Civil.DatabaseServices
         [JsonProperty("Elevations")] internal List<Point2d> elevations = new List<Point2d>();
 
         /// <summary>
-        /// Samples the surface at a hundred even steps along the alignment, leaving out the
-        /// stations where the alignment is off the surface.
+        /// Samples the surface at a hundred even steps along the alignment, the sample offset to
+        /// its right (negative to its left), leaving out the stations where that is off the surface.
         /// </summary>
-        public static ObjectId CreateFromSurface(string profileName, ObjectId alignmentId, ObjectId surfaceId, ObjectId layerId, ObjectId styleId, ObjectId labelSetId)
+        public static ObjectId CreateFromSurface(string profileName, ObjectId alignmentId, ObjectId surfaceId, ObjectId layerId, ObjectId styleId, ObjectId labelSetId, double sampleOffset)
         {
             var alignment = (Alignment)alignmentId.Find();
             var surface = (Surface)surfaceId.Find();
@@ -151,7 +151,7 @@ namespace Autodesk.Civil.DatabaseServices
             for (int i = 0; i <= 100; i++)
             {
                 double station = alignment.StartingStation + alignment.Length * i / 100, x = 0, y = 0;
-                alignment.PointLocation(station, 0, ref x, ref y);
+                alignment.PointLocation(station, sampleOffset, ref x, ref y);
                 try
                 {
                     profile.elevations.Add(new Point2d(station, surface.FindElevationAtXY(x, y)));
