@@ -83,8 +83,9 @@ namespace CeeThreeDeeFree
                                             Description = ltr.Description
                                         };
                                         // The table is opened ForRead above and upgraded only when
-                                        // a new layer is really needed.
-                                        lt.UpgradeOpen();
+                                        // a new layer is really needed. The transaction keeps it open
+                                        // for write after that, so it is upgraded only once.
+                                        if (!lt.IsWriteEnabled) lt.UpgradeOpen();
                                         lt.Add(newLayer);
                                         tr.AddNewlyCreatedDBObject(newLayer, true);
                                     }

@@ -44,8 +44,9 @@ namespace CeeThreeDeeFree
                     LayerTableRecord newLayer = new LayerTableRecord();
                     newLayer.Name = layerName;
                     // The table is only upgraded to write when a record must be added, so an
-                    // existing layer needs no write access.
-                    layerTable.UpgradeOpen();
+                    // existing layer needs no write access. Inside a caller's transaction the table
+                    // stays open for write after an earlier call, and is not upgraded again.
+                    if (!layerTable.IsWriteEnabled) layerTable.UpgradeOpen();
                     layerTable.Add(newLayer);
                     ActiveTransaction.AddNewlyCreatedDBObject(newLayer, true);
                 }

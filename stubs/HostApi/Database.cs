@@ -201,6 +201,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal long handle;
         internal bool erased;
         internal ObjectId ownerId;
+        internal bool writeEnabled;
 
         public ObjectId ObjectId => id;
         public ObjectId Id => id;
@@ -208,6 +209,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Database Database => database;
         public ObjectId OwnerId => ownerId;
         public bool IsErased => erased;
+        public bool IsWriteEnabled => writeEnabled;
 
         /// <summary>
         /// The host's class name, such as AcDbLine or AeccDbAlignment.
@@ -227,8 +229,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
             erased = erasing;
         }
 
+        /// <summary>
+        /// Inside a transaction the object stays open for write until the transaction ends; an
+        /// object already open for write can't be upgraded again, as in the host.
+        /// </summary>
         public void UpgradeOpen()
         {
+            if (writeEnabled) throw new Exception(ErrorStatus.WasOpenedForWrite);
+            database?.TransactionManager.TopTransaction?.OpenForWrite(this);
         }
 
         public void DowngradeOpen()
@@ -544,6 +552,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         private readonly Dictionary<DBObject, KeyValuePair<JObject, bool>> before = new Dictionary<DBObject, KeyValuePair<JObject, bool>>();
         private readonly List<DBObject> created = new List<DBObject>();
+        private readonly List<DBObject> written = new List<DBObject>();
         private bool ended;
 
         internal Transaction(TransactionManager manager)
@@ -563,7 +572,19 @@ namespace Autodesk.AutoCAD.DatabaseServices
             DBObject obj = id.Find() ?? throw new Exception(ErrorStatus.NullObjectId);
             if (obj.IsErased && !openErased) throw new Exception(ErrorStatus.WasErased);
             Touch(obj);
+            if (mode == OpenMode.ForWrite) OpenForWrite(obj);
             return obj;
+        }
+
+        /// <summary>
+        /// The object stays write-enabled until the transaction that first opened it for write
+        /// ends, or until the outermost one ends when that one is committed into another.
+        /// </summary>
+        internal void OpenForWrite(DBObject obj)
+        {
+            if (obj.writeEnabled) return;
+            obj.writeEnabled = true;
+            written.Add(obj);
         }
 
         internal void Touch(DBObject obj)
@@ -587,7 +608,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
             ended = true;
             TransactionManager.End(this);
             Transaction outer = TransactionManager.TopTransaction;
-            if (outer == null) return;
+            if (outer == null)
+            {
+                foreach (DBObject obj in written) obj.writeEnabled = false;
+                return;
+            }
+            outer.written.AddRange(written);
             foreach (var state in before) if (!outer.created.Contains(state.Key) && !outer.before.ContainsKey(state.Key)) outer.before[state.Key] = state.Value;
             outer.created.AddRange(created);
         }
@@ -596,6 +622,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             ended = true;
             TransactionManager.End(this);
+            foreach (DBObject obj in written) obj.writeEnabled = false;
             using (Json.Reading(TransactionManager.Database))
             {
                 foreach (var state in before)

@@ -28,7 +28,7 @@ namespace Autodesk.AutoCAD.Runtime
     public enum ErrorStatus
     {
         OK, InvalidInput, NullObjectId, WasErased, KeyNotFound, DuplicateRecordName, InvalidIndex,
-        NotApplicable, FileNotFound, NotInDatabase, WrongObjectType
+        NotApplicable, FileNotFound, NotInDatabase, WrongObjectType, WasOpenedForWrite
     }
 
     public class Exception : System.Exception
