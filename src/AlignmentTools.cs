@@ -422,9 +422,9 @@ namespace CeeThreeDeeFree
                                 if (off != 0)
                             {
                                 // Each row is stored as main station, compare station and offset
-                                // joined by commas, and is split back apart when the table is
-                                // filled.
-                                values.Add(start.ToString() + "," + station.ToString() + "," + off.ToString());
+                                // joined by bars, and is split back apart when the table is
+                                // filled; a bar, unlike a comma, is no decimal separator anywhere.
+                                values.Add(start.ToString() + "|" + station.ToString() + "|" + off.ToString());
                             }
                                 
                         }
@@ -470,7 +470,7 @@ namespace CeeThreeDeeFree
                                 {
                                     // Row i takes values[i-2], which matches the two-row offset
                                     // set in SetSize.
-                                    var nums = values[i - 2].Split(',');
+                                    var nums = values[i - 2].Split('|');
                                     for (var j = 0; j < 3; j++)
                                     {
                                         

@@ -57,6 +57,24 @@ namespace CeeThreeDeeFree.Tests
             Assert.Equal(new[] { "Alignment Relationship - Main to Side||", "Main|Side|Offset to Side", "0|100|-5", "10|110|-5", "20|120|-5" }, Rows(table));
         }
 
+        [Fact]
+        public void AlignmentRelationshipKeepsDecimalCommasWhole()
+        {
+            Stand.Open(Main + "{'Type': 'Alignment', 'Handle': '31', 'Name': 'Side', 'StartingStation': 100.5, 'Entities': [{'StartPoint': [0, -2.5], 'EndPoint': [40, -2.5]}]}");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Stand.Run(new Commands().CTD_ALIGNMENTRELATIONSHIP, "30", "31", "10", "0,0");
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+
+            Assert.Equal(new[] { "0|100,5|-2,5", "10|110,5|-2,5", "20|120,5|-2,5" }, Rows(InModelSpace<Table>().Single()).Skip(2));
+        }
+
         // Main runs east along y = 0 and is sampled at 0, 10 and 20; the other alignment is an
         // arc about (10, 20), or an arc about (10, 12) that starts at (10, 2).
         [Theory]
