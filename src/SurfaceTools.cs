@@ -156,6 +156,7 @@ namespace CeeThreeDeeFree
 			}
 
 			CivSurf surface = PickAnySurface("Select a Surface to analyze");
+			if (surface == null) return;
 
 			List<double> list = new List<double>();
 			double stepSize = 10;
@@ -180,7 +181,16 @@ namespace CeeThreeDeeFree
 					);
 
 					double currentlevation = surface.FindElevationAtXY(currentPoint.X, currentPoint.Y);
-					double newElevation = surface.FindElevationAtXY(newPoint.X, newPoint.Y);
+					double newElevation;
+					try
+					{
+						newElevation = surface.FindElevationAtXY(newPoint.X, newPoint.Y);
+					}
+					catch (Autodesk.Civil.PointNotOnEntityException)
+					{
+						// A ray that reaches the surface's edge ends there and records nothing.
+						break;
+					}
 
 					// A ray stops at the first step where the ground starts to fall, and the
 					// elevation just before the drop is recorded as a possible rim height. A ray
@@ -195,8 +205,12 @@ namespace CeeThreeDeeFree
 				}
 			}
 
-			// Average throws InvalidOperationException when no ray found a drop, because list is
-			// then empty.
+			// When no ray found a drop there is no rim elevation to take contours at.
+			if (list.Count == 0)
+			{
+				ed.WriteMessage("\nNo basin found around the picked point");
+				return;
+			}
 			double averageValue = list.Average();
 
 			// Start a transaction to read the Civil 3D objects

@@ -118,14 +118,27 @@ namespace CeeThreeDeeFree.Tests
             Assert.Contains("Basin found: rim elevation = " + basin.Elevation + ", area = " + basin.Area, printed);
         }
 
-        [Fact]
-        public void DetectBasinWithoutAClosedContourAroundThePointErasesEveryContour()
+        // The rim breached to the west edge, the ground rising to the west edge and past it, and a
+        // search too short to reach the rim.
+        [Theory]
+        [InlineData("/4 5 5 0", "")]
+        [InlineData("/7 6 5 0", "")]
+        [InlineData("/6 10 5 0", "5")]
+        public void DetectBasinWithoutAClosedRimAroundThePointLeavesNoContour(string row, string distance)
         {
-            // The rim is breached to the west edge.
-            Stand.Open(Grid(Bowl.Replace("/6 10 5 0", "/4 5 5 0")));
-            string printed = Stand.Run(new Commands().CTD_DETECTBASIN, "30,30", "", "42");
+            Stand.Open(Grid(Bowl.Replace("/6 10 5 0", row)));
+            string printed = Stand.Run(new Commands().CTD_DETECTBASIN, "30,30", distance, "42");
 
             Assert.Contains("No basin found around the picked point", printed);
+            Assert.Empty(Polylines());
+        }
+
+        [Fact]
+        public void DetectBasinCancelledAtTheSurfaceStops()
+        {
+            Stand.Open(Grid(Bowl));
+            Stand.Run(new Commands().CTD_DETECTBASIN, "30,30", "", "*Cancel*");
+
             Assert.Empty(Polylines());
         }
 
