@@ -3,6 +3,7 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
@@ -65,7 +66,8 @@ namespace CeeThreeDeeFree
 							Line l = (Line)tr.GetObject(id, OpenMode.ForRead);
 							length2D += l.Length;
 							// A line, 2D polyline or alignment adds the same value to both totals;
-							// only feature lines have a 2D length that differs from the 3D one.
+							// only 3D polylines and feature lines have a 2D length that differs from
+							// the 3D one.
 							length3D += l.Length;
 							totalLength++;
 						}
@@ -80,7 +82,16 @@ namespace CeeThreeDeeFree
 						if (ent.GetType() == typeof(Polyline3d))
 						{
 							Polyline3d pl3 = (Polyline3d)tr.GetObject(id, OpenMode.ForRead);
-							length2D += pl3.Length;
+							// The 2D length runs from vertex to vertex in plan, and back to the first
+							// vertex when the polyline is closed.
+							Point3d from = pl3.StartPoint;
+							foreach (ObjectId vertexId in pl3)
+							{
+								Point3d to = ((PolylineVertex3d)tr.GetObject(vertexId, OpenMode.ForRead)).Position;
+								length2D += new Point2d(from.X, from.Y).GetDistanceTo(new Point2d(to.X, to.Y));
+								from = to;
+							}
+							if (pl3.Closed) length2D += new Point2d(from.X, from.Y).GetDistanceTo(new Point2d(pl3.StartPoint.X, pl3.StartPoint.Y));
 							length3D += pl3.Length;
 							totalLength++;
 						}
