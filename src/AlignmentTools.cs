@@ -39,16 +39,19 @@ namespace CeeThreeDeeFree
             }
             else
             {
-                // A visible palette is hidden and disposed, so the next call finds it not visible
-                // and builds a new one.
+                // A visible palette is hidden, disposed and dropped, so the next call builds a new
+                // one.
                 if (batchAddSurfaceProfilePalette.Visible)
                 {
                     batchAddSurfaceProfilePalette.Visible = false;
                     batchAddSurfaceProfilePalette.Dispose();
+                    batchAddSurfaceProfilePalette = null;
                     return; 
                 }
                 else
                 {
+                    // A hidden palette, closed by the user, is disposed before a new one replaces it.
+                    batchAddSurfaceProfilePalette.Dispose();
                     BatchAddSurfaceProfiles.BatchAddSurfaceProfilesPalleteSet batchAddSurfaceProfilesPalleteSet = new BatchAddSurfaceProfiles.BatchAddSurfaceProfilesPalleteSet
                     {
                         Size = new System.Drawing.Size(800, 400),

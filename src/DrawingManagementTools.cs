@@ -456,8 +456,8 @@ namespace CeeThreeDeeFree
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             CivilDocument civilDoc = CivilApplication.ActiveDocument;
             Database db = doc.Database;
-            // The first call creates and shows the palette. Later calls hide a visible palette or
-            // build a new visible one.
+            // The first call creates and shows the palette. Later calls hide a visible palette, or
+            // dispose a hidden one and build a new visible one.
             if (xrefRenamerPalette == null)
             {
                 // Display the palette, if not visible
@@ -477,6 +477,7 @@ namespace CeeThreeDeeFree
                 }
                 else
                 {
+                    xrefRenamerPalette.Dispose();
                     XrefRenamer.XrefRenamerPaletteSet alignTableCreatorPalette = new XrefRenamer.XrefRenamerPaletteSet
                     {
                         Size = new System.Drawing.Size(800, 400),

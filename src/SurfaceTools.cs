@@ -288,8 +288,8 @@ namespace CeeThreeDeeFree
 		public void CalculateStageStorage()
 		{
 			// The palette field is static, so repeated calls toggle one shared palette. When it is
-			// visible it is hidden and disposed. When it is hidden, a new palette replaces the old
-			// one.
+			// visible it is hidden, disposed and dropped, so the next call builds a new one. When it
+			// is hidden, the old palette is disposed and a new one replaces it.
 			if (CalculateStageStoragePallete == null)
 			{
 				var palette = new CalcStageStoragePalleteSet
@@ -306,9 +306,11 @@ namespace CeeThreeDeeFree
 				{
 					CalculateStageStoragePallete.Visible = false;
 					CalculateStageStoragePallete.Dispose();
+					CalculateStageStoragePallete = null;
 				}
 				else
 				{
+					CalculateStageStoragePallete.Dispose();
 					var palette = new CalcStageStoragePalleteSet
 					{
 						Size = new System.Drawing.Size(1200, 800), Name = "Calculate Stage Storage Basin"
@@ -674,7 +676,7 @@ namespace CeeThreeDeeFree
 			//Get the current document:
 			Document acDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
 			// The same toggle as the stage-storage palette applies here. A visible palette is
-			// disposed, and a hidden one is replaced by a new instance.
+			// disposed and dropped, and a hidden one is disposed and replaced by a new instance.
 			if (SurfaceStatsPalette == null)
 			{
 				var palette = new SurfaceStatsPaletteSet
@@ -691,9 +693,11 @@ namespace CeeThreeDeeFree
 				{
 					SurfaceStatsPalette.Visible = false;
 					SurfaceStatsPalette.Dispose();
+					SurfaceStatsPalette = null;
 				}
 				else
 				{
+					SurfaceStatsPalette.Dispose();
 					var palette = new SurfaceStatsPaletteSet
 					{
 						Size = new System.Drawing.Size(1200, 800), Name = "Surface Stats"
