@@ -76,8 +76,8 @@ namespace CeeThreeDeeFree
                 while (iterator.MoveNext())
                 {
                     string name = iterator.Current.GetAttribute("Name", "");
-                    double drawingUnit = Convert.ToDouble(iterator.Current.GetAttribute("DrawingUnits", ""));
-                    double paperUnits = Convert.ToDouble(iterator.Current.GetAttribute("PaperUnits", ""));
+                    double drawingUnit = Convert.ToDouble(iterator.Current.GetAttribute("DrawingUnits", ""), System.Globalization.CultureInfo.InvariantCulture);
+                    double paperUnits = Convert.ToDouble(iterator.Current.GetAttribute("PaperUnits", ""), System.Globalization.CultureInfo.InvariantCulture);
                     AnnotationScale scale = new AnnotationScale
                     {
                         Name = name,
