@@ -413,14 +413,14 @@ namespace CeeThreeDeeFree
                 {
 
                     pol1.UpgradeOpen();
-                    // Only the first entity is opened for write. A swap failure is reported but
-                    // the transaction is still committed, and the success message is written
-                    // anyway.
+                    // Only the first entity is opened for write. A swap failure is reported, and
+                    // the transaction ends without a commit or the success message.
                     pol1.SwapIdWith(secondResult.ObjectId, true, true);
                 }
                 catch (Autodesk.AutoCAD.Runtime.Exception ex)
                 {
                     ed.WriteMessage("\nCould not swap identities: " + ex.Message);
+                    return;
                 }
                 trans.Commit();
                 ed.WriteMessage("Entity 1 ID=" + firstResult.ObjectId.ToString() + " swapped with Entity 2 ID=" + secondResult.ObjectId.ToString());
