@@ -301,6 +301,10 @@ namespace CeeThreeDeeFree
                     {
                         tableInfo.Add(infoFull);
                     }
+                    // The exploded block and texts belong to no drawing, so they are disposed once
+                    // their texts are read.
+                    foreach (DBObject exploded in objects) exploded.Dispose();
+                    foreach (DBObject exploded in objectCollection) exploded.Dispose();
                     double rowHeight = 3;
                     double columnWidthTable = 15;
                     double textSize = 1.4;
