@@ -250,14 +250,14 @@ namespace CeeThreeDeeFree
                     for(int i = 0; i < columnCount; i++)
                     {
                         // The first columnCount texts of the top row give the X of each column.
-                        // This needs at least two columns and at least that many texts.
+                        // This needs at least that many texts.
                         columnDividers.Add(sortedNeeded[i].Location.X);
                     }
 
                     // Half the gap between the first two columns is the tolerance for matching a
                     // text to a column. For example, with dividers at 10 and 40 a text must lie
-                    // within 15 of the expected X.
-                    double columnWidth = ((columnDividers[1] - columnDividers[0])/2);
+                    // within 15 of the expected X. A single column has no second text to match.
+                    double columnWidth = columnCount > 1 ? ((columnDividers[1] - columnDividers[0])/2) : 0;
 
                     //We need to now get rid of the first row because we now know that the title and columns index from this.
                     sortedNeeded.RemoveRange(0, columnCount);
