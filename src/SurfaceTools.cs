@@ -368,7 +368,7 @@ namespace CeeThreeDeeFree
 							// myLayer null, and Replace then throws.
 							string abc = myLayer.Replace(wildcard, sfNewName);
 							string newlayer = CreateLayer(abc);
-							// A failure to create one surface is swallowed so the remaining rows
+							// A failure to create one surface is reported, and the remaining rows
 							// are still processed.
 							try
 							{
@@ -378,8 +378,9 @@ namespace CeeThreeDeeFree
 									surface.Layer = newlayer;
 								}
 							}
-							catch (System.Exception)
+							catch (System.Exception e)
 							{
+								editor.WriteMessage("\nSurface {0} not created: {1}", sfNewName, e.Message);
 							}
 						}
 					}
