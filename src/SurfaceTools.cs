@@ -592,11 +592,10 @@ namespace CeeThreeDeeFree
 						surfaceAnalysisSlopeData = MySourceSurface.Analysis.GetSlopeData();
 						surfaceAnalysisUserDefinedContourData = MySourceSurface.Analysis.GetUserDefinedContourData();
 					}
-					// The transfer runs only when at least one kind of analysis data has more than
-					// one entry. When every array holds one entry or none, the surface counts as
-					// having no analyses.
-					if (surfaceAnalysisContourData.Length > 1 || surfaceAnalysisDirectionData.Length > 1 || surfaceAnalysisElevationData.Length > 1 ||
-						surfaceAnalysisSlopeArrowData.Length > 1 || surfaceAnalysisSlopeData.Length > 1 || surfaceAnalysisUserDefinedContourData.Length > 1)
+					// The transfer runs only when at least one kind of analysis data has an entry.
+					// When every array is empty, the surface counts as having no analyses.
+					if (surfaceAnalysisContourData.Length > 0 || surfaceAnalysisDirectionData.Length > 0 || surfaceAnalysisElevationData.Length > 0 ||
+						surfaceAnalysisSlopeArrowData.Length > 0 || surfaceAnalysisSlopeData.Length > 0 || surfaceAnalysisUserDefinedContourData.Length > 0)
 					{
 						// The prompt repeats so that several targets can take the same settings.
 						// Any result other than a pick or a keyword ends the loop, and then
