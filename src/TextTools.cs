@@ -31,7 +31,7 @@ namespace CeeThreeDeeFree
 				new TypedValue((int)DxfCode.Operator, "<OR"),
 				new TypedValue((int)DxfCode.Start, "MTEXT"),
 				new TypedValue((int)DxfCode.Start, "MULTILEADER"),
-				new TypedValue((int)DxfCode.Start, "DBTEXT"),
+				new TypedValue((int)DxfCode.Start, "TEXT"),
 				new TypedValue((int)DxfCode.Operator, "OR>")
 			};
 

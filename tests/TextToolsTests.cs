@@ -49,7 +49,7 @@ namespace CeeThreeDeeFree.Tests
             Stand.Open(Texts);
             string printed = Stand.Run(new Commands().CTD_STRIPTEXTFORMATTING, "20 21 22 23");
 
-            Assert.Contains("2 found", printed);
+            Assert.Contains("3 found", printed);
             Assert.Equal("Red\\Pline", Contents("21"));
             Assert.Equal("Red\r\nline", Stand.Get<MText>("21").Text);
             Assert.Equal("PLAIN", Contents("20"));
@@ -74,7 +74,7 @@ namespace CeeThreeDeeFree.Tests
         public void StripOfNothingSelectableChangesNothing()
         {
             Stand.Open(Texts);
-            Assert.Contains("0 found", Stand.Run(new Commands().CTD_STRIPTEXTFORMATTING, "20 23"));
+            Assert.Contains("0 found", Stand.Run(new Commands().CTD_STRIPTEXTFORMATTING, "23"));
             Stand.Run(new Commands().CTD_STRIPTEXTFORMATTING, "*Cancel*");
 
             Assert.Equal("{\\C1;Red}\\Pline", Contents("21"));
