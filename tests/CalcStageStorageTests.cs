@@ -152,6 +152,20 @@ namespace CeeThreeDeeFree.Tests
         }
 
         [Fact]
+        public void TableDataBeforeTheLegendTableExistsReadsNothingAndUnlocks()
+        {
+            Document doc = Application.DocumentManager.MdiActiveDocument;
+            Generate();
+            Stand.Get<DBObject>("70").Erase();
+            viewModel.GetElevationTableData();
+
+            Assert.Equal("No Legend Table Found. Press 'Get Table Data' once the legend table command has run", viewModel.StatusMessage);
+            Assert.Empty(viewModel.StorageCalcs);
+            Assert.Equal(0, doc.LockCount);
+            Assert.NotNull(Surface("Pond"));
+        }
+
+        [Fact]
         public void ResultsArePlacedAsATableAtThePickedPoint()
         {
             Generate();

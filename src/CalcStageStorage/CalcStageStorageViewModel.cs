@@ -413,8 +413,13 @@ namespace CeeThreeDeeFree.CalcStageStorage
 
 			IList idscoll = CivilApplication.ActiveDocument.GetLegendTableIds();
 			// The newest legend table is taken as the one made by the command sent from
-			// GenerateStageStorage. If no legend table exists, the index is -1 and the lookup
-			// throws.
+			// GenerateStageStorage. If no legend table exists yet, nothing is read.
+			if (idscoll.Count == 0)
+			{
+				statusMessage = "No Legend Table Found. Press 'Get Table Data' once the legend table command has run";
+				loc.Dispose();
+				return;
+			}
 			int enti = idscoll.Count - 1;
 			ObjectId dId = (ObjectId)idscoll[enti];
 

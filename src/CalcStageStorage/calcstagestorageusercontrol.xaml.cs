@@ -137,9 +137,9 @@ namespace CeeThreeDeeFree.CalcStageStorage
             // count as false.
             viewModel.GetElevationTableData(checkboxKeepGeneratedSurfaces.IsChecked == true);
             datagridStageStorage.ItemsSource = viewModel.StorageCalcs;
-            // Table data is fetched once per run; this button is enabled again only by a new
-            // polyline pick.
-            buttonGetTableData.IsEnabled = false;
+            // Table data is fetched once per run; this button stays enabled only while no rows
+            // were read (no legend table yet), else a new polyline pick enables it again.
+            buttonGetTableData.IsEnabled = viewModel.StorageCalcs.Count == 0;
             buttonCopyResultsToClipboard.IsEnabled = true;
             buttonInsertResultsAsTable.IsEnabled = true;
             textStatusBar.Text = viewModel.StatusMessage;
