@@ -168,8 +168,11 @@ namespace CeeThreeDeeFree.Tests
         [Fact]
         public void ResultsArePlacedAsATableAtThePickedPoint()
         {
+            Document doc = Application.DocumentManager.MdiActiveDocument;
             Generate();
             viewModel.GetElevationTableData();
+            Stand.Run(() => viewModel.PlaceResultsAsTable(true), "*Cancel*");
+            Assert.Equal(0, doc.LockCount);
             Stand.Run(() => viewModel.PlaceResultsAsTable(true), "50,60");
 
             var space = (BlockTableRecord)Application.DocumentManager.MdiActiveDocument.Database.CurrentSpaceId.GetObject(OpenMode.ForRead);

@@ -279,7 +279,11 @@ namespace CeeThreeDeeFree.CalcStageStorage
 
             PromptPointResult ppr = ed.GetPoint("\nEnter table insertion point");
 
-			if (ppr.Status != PromptStatus.OK) return;
+			if (ppr.Status != PromptStatus.OK)
+			{
+				loc.Dispose();
+				return;
+			}
 
 
 			using (Transaction tr = doc.TransactionManager.StartTransaction())
