@@ -71,12 +71,9 @@ namespace CeeThreeDeeFree.CalcStageStorage
                 viewModel.CalculateRanges(true);
                 // Generation is only enabled when at least two stage elevations exist, since depth
                 // against volume needs more than one level.
-                if (viewModel.StorageIntervals.Count > 1)
-                {
-                    stackGenerateStageStorage.IsEnabled = true;
-                    textStatusBar.Text = viewModel.StatusMessage;
-                    textIntervalStatus.Text = viewModel.StatusMessage;
-                }
+                stackGenerateStageStorage.IsEnabled = viewModel.StorageIntervals.Count > 1;
+                textStatusBar.Text = viewModel.StatusMessage;
+                textIntervalStatus.Text = viewModel.StatusMessage;
             }
         }
 
@@ -196,14 +193,11 @@ namespace CeeThreeDeeFree.CalcStageStorage
             {
                 viewModel.StorageInterval = newInterval;
                 viewModel.CalculateRanges(true);
-                // If the new interval gives fewer than two levels, generation is not turned off
-                // here; it keeps whatever state it already had.
-                if (viewModel.StorageIntervals.Count > 1)
-                {
-                    stackGenerateStageStorage.IsEnabled = true;
-                    textStatusBar.Text = viewModel.StatusMessage;
-                    textIntervalStatus.Text = viewModel.StatusMessage;
-                }
+                // If the new interval gives fewer than two levels, generation is turned off and the
+                // status says why.
+                stackGenerateStageStorage.IsEnabled = viewModel.StorageIntervals.Count > 1;
+                textStatusBar.Text = viewModel.StatusMessage;
+                textIntervalStatus.Text = viewModel.StatusMessage;
             }
         }
 
