@@ -820,7 +820,7 @@ namespace CeeThreeDeeFree.CalcStageStorage
 						// Each band gets the next colour index from 10 up. This goes past 255 once
 						// there are more than 245 bands, a limit the 200-range cap in
 						// CalculateRanges stays under.
-						Autodesk.AutoCAD.Colors.Color rangeColor = Autodesk.AutoCAD.Colors.Color.FromColorIndex(Autodesk.AutoCAD.Colors.ColorMethod.ByLayer, (short)(10 + i));
+						Autodesk.AutoCAD.Colors.Color rangeColor = Autodesk.AutoCAD.Colors.Color.FromColorIndex(Autodesk.AutoCAD.Colors.ColorMethod.ByAci, (short)(10 + i));
 
 
 						elevationRanges[i] = new SurfaceAnalysisElevationData(basinRangeTop, basinRangeBottom, rangeColor);
