@@ -763,10 +763,9 @@ namespace CeeThreeDeeFree.CalcStageStorage
 						if (surface.Name == outputSurfaceName)
 						{
 
-							// The loop only retries against the surface that matched. A generated
-							// suffix name that another surface already uses, or one seen earlier
-							// in the loop, is not caught.
-							while (surface.Name == outputSurfaceName)
+							// The suffix goes up until no surface in the drawing uses the name, so a
+							// suffixed name that another surface already has is skipped too.
+							while (civdoc.GetSurfaceIds().Cast<ObjectId>().Any(id => ((Autodesk.Civil.DatabaseServices.Surface)tr.GetObject(id, OpenMode.ForRead)).Name == outputSurfaceName))
 							{
 								outputSurfaceName = surfaceNameToCheck + "_" + decider.ToString();
 
