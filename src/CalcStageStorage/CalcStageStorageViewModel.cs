@@ -245,6 +245,12 @@ namespace CeeThreeDeeFree.CalcStageStorage
 				string volumeSurfaceName = CheckSurfaceName(stageStorageName_);
 
 				basinVolumeSurface = CreateVolumeSurface(volumeSurfaceName, basinSurface.ObjectId, basinWaterSurface, stageStorageStyle, storageIntervals, basinPolylineElevationOverride);
+
+				if(basinVolumeSurface.IsNull)
+				{
+					statusMessage = "Failed to create volume surface";
+					return;
+				}
 				// The command runs after this method returns, so the legend table exists only once
 				// AutoCAD processes it. Results must be read later through GetElevationTableData.
 				// The far-off point keeps the temporary table away from the drawing.
@@ -724,11 +730,13 @@ namespace CeeThreeDeeFree.CalcStageStorage
 				catch (System.Exception ex)
 				{
 					ed.WriteMessage("Import failed: {0}", ex.Message);
+					loc.Dispose();
+					return ObjectId.Null;
 				}
 
 
-				// Commits even after a caught failure, so the returned id can point at a partly
-				// built surface. It stays null only if Create itself threw.
+				// A caught failure returns a null id before the commit, so a partly built surface
+				// is undone with the transaction.
 				tr.Commit();
 				loc.Dispose();
 
@@ -832,6 +840,8 @@ namespace CeeThreeDeeFree.CalcStageStorage
 				catch (System.Exception ex)
 				{
 					ed.WriteMessage("Import failed: {0}", ex.Message);
+					loc.Dispose();
+					return ObjectId.Null;
 				}
 
 
