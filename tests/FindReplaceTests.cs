@@ -125,6 +125,22 @@ namespace CeeThreeDeeFree.Tests
             Assert.Equal("EX-Road", Name("25"));
         }
 
+        [Fact]
+        public void WithNothingToFindOnlyThePrefixIsAdded()
+        {
+            Stand.Open(Drawing);
+            string label = Replace(form =>
+            {
+                OnlyType(form, "Alignments");
+                Stand.Control<TextBox>(form, "textBox_find").Text = "";
+                Stand.Control<CheckBox>(form, "checkBox_addPrefix").Checked = true;
+                Stand.Control<TextBox>(form, "textBox_addPrefix").Text = "N-";
+            });
+
+            Assert.Equal("Find Replace Complete...2 Objects Renamed", label);
+            Assert.Equal(new[] { "N-EX-Road", "N-Lane" }, new[] { Name("25"), Name("2E") });
+        }
+
         [Theory]
         [InlineData("100", "Find Replace Complete...12 Objects Renamed", "T100X", "T105X", "PR-Ground")]
         [InlineData("one", "Start Number must be a number", "EX-TREE", "EX-POST", "EX-Ground")]

@@ -1302,10 +1302,11 @@ namespace CeeThreeDeeFree.FindReplaceObjects
         public String GetNewName(String oldname, String str_find, String str_replace,
             String addPrefix_text, String addSuffix_text, Boolean addPrefix, Boolean addSuffix)
         {
-            // string.Replace throws on a null or empty str_find and on a null oldname. Inside the
-            // rename methods that exception lands in their catch block and ends the loop for every
-            // object after it.
-            String newname = oldname.Replace(str_find, str_replace);
+            // An empty str_find replaces nothing, so only the prefix and suffix are added.
+            // string.Replace throws on a null str_find and on a null oldname. Inside the rename
+            // methods that exception lands in their catch block and ends the loop for every object
+            // after it.
+            String newname = str_find == "" ? oldname : oldname.Replace(str_find, str_replace);
             if (addprefix) newname = addPrefix_text + newname;
             if (addsuffix) newname = newname + addSuffix_text;
 
