@@ -106,6 +106,21 @@ namespace CeeThreeDeeFree.Tests
             Assert.Equal(new[] { "EX-Trees", "EX-Ground", "N-PR-Volume", "EX-Road", "N-PR-Road EG", "EX-Site", "N-PR-Kerb", "EX-Storm", "N-PR-P1", "N-PR-S1", "EX-Corridor", "EX-Assembly" }, Array.ConvertAll(Named, Name));
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void FeatureLinesOfNoSiteAreRenamedWholeDrawingOrPicked(bool pick)
+        {
+            Stand.Open("{'Type': 'FeatureLine', 'Handle': '28', 'Name': 'EX-Kerb'}");
+            string label = Replace(form =>
+            {
+                if (pick) Stand.Control<Button>(form, "button_pickobjects").PerformClick();
+            }, "28");
+
+            Assert.Equal("Find Replace Complete...1 Objects Renamed", label);
+            Assert.Equal("PR-Kerb", Name("28"));
+        }
+
         [Fact]
         public void PrefixAndSuffixGoOnNamesAndSearchedDescriptions()
         {

@@ -1009,17 +1009,19 @@ namespace CeeThreeDeeFree.FindReplaceObjects
                 try
                 {
 
-                    // Feature lines are gathered site by site. Only feature lines that
-                    // GetFeatureLineIds returns for a site are reached in the entire-drawing case.
+                    // Feature lines are gathered site by site, then, on a last pass with no site,
+                    // those that belong to no site. The selection case takes the first pass only,
+                    // so it runs in a drawing with no sites too.
                     ObjectIdCollection siteids = civildoc.GetSiteIds();
+                    siteids.Add(ObjectId.Null);
 
                     foreach (ObjectId site in siteids)
                     {
-                        using (Site site1 = site.GetObject(OpenMode.ForWrite) as Site)
+                        using (Site site1 = site.IsNull ? null : site.GetObject(OpenMode.ForWrite) as Site)
                         {
                             if (changeEntireDrawing)
                             {
-                                grabbedTargetObjects = site1.GetFeatureLineIds();
+                                grabbedTargetObjects = site1 == null ? civildoc.GetSitelessFeatureLineIds() : site1.GetFeatureLineIds();
                                 
                             }
                             

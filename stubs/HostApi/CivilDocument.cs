@@ -72,6 +72,11 @@ namespace Autodesk.Civil.ApplicationServices
             return Database.LiveIds<Site>();
         }
 
+        public ObjectIdCollection GetSitelessFeatureLineIds()
+        {
+            return new ObjectIdCollection(Database.Live<FeatureLine>().Where(f => f.SiteId.IsNull).Select(f => f.ObjectId).ToArray());
+        }
+
         public ObjectIdCollection GetPipeNetworkIds()
         {
             return Database.LiveIds<Network>();
