@@ -1298,8 +1298,7 @@ namespace CeeThreeDeeFree.FindReplaceObjects
         /// Builds the replacement text for a name or description. Every occurrence of str_find is
         /// replaced, case-sensitively, then the prefix and suffix are applied. Example: "EG-OLD"
         /// with find "OLD", replace "NEW", prefix "P_" and suffix "_1" becomes "P_EG-NEW_1". The
-        /// prefix and suffix are attached only when the addprefix and addsuffix fields are set. The
-        /// addPrefix and addSuffix parameters are not read here.
+        /// prefix and suffix are attached only when the addPrefix and addSuffix parameters are set.
         /// </summary>
         public String GetNewName(String oldname, String str_find, String str_replace,
             String addPrefix_text, String addSuffix_text, Boolean addPrefix, Boolean addSuffix)
@@ -1309,8 +1308,8 @@ namespace CeeThreeDeeFree.FindReplaceObjects
             // methods that exception lands in their catch block and ends the loop for every object
             // after it.
             String newname = str_find == "" ? oldname : oldname.Replace(str_find, str_replace);
-            if (addprefix) newname = addPrefix_text + newname;
-            if (addsuffix) newname = newname + addSuffix_text;
+            if (addPrefix) newname = addPrefix_text + newname;
+            if (addSuffix) newname = newname + addSuffix_text;
 
             return newname;
         }
