@@ -103,5 +103,18 @@ namespace CeeThreeDeeFree.Tests
             viewModel.CreateMultipleProfileViews(0);
             Assert.Equal(new[] { "Main_PV_1", "Main_PV_2" }, ProfileViews("50").Select(v => v.Name));
         }
+
+        [Fact]
+        public void ProfileViewsThatCantBeCreatedAreReported()
+        {
+            Stand.Open(Drawing.Replace("{'Type': 'ProfileViewStyle', 'Handle': '32', 'Name': 'Major Grids', 'GraphStyle': {'VerticalExaggeration': 10}},", ""));
+            var noViewStyles = new BatchAddSurfaceProfilesViewModel();
+            noViewStyles.AlignmentsToAdd.ForEach(a => a.IsSelected = true);
+            // The palette's style list is empty, so none is selected in it.
+            Assert.Contains("Exception message", Stand.Run(() => noViewStyles.CreateMultipleProfileViews(-1)));
+
+            Assert.Equal("0 profile views created for 0 Alignments", noViewStyles.StatusMessage);
+            Assert.Empty(ProfileViews("50"));
+        }
     }
 }

@@ -207,13 +207,16 @@ namespace CeeThreeDeeFree.BatchAddSurfaceProfiles
                             alignmentCount++;
                             profileviewid = profileViewId;
                         }
-                        catch (Autodesk.AutoCAD.Runtime.Exception ex)
+                        catch (System.Exception ex)
                         {
                             ed.WriteMessage("\n Exception message :" + ex.Message);
                         }
                     }
                     //Unlock document
                     docLock.Dispose();
+
+                    // Until a view has been created there are no extents to read.
+                    if (profileviewid.IsNull) continue;
 
                     // A separate read transaction, opened after the creating transaction has
                     // committed, reads the finished view's extents.
@@ -528,7 +531,7 @@ namespace CeeThreeDeeFree.BatchAddSurfaceProfiles
                                     }
 
                                 }
-                                catch (Autodesk.AutoCAD.Runtime.Exception ex)
+                                catch (System.Exception ex)
                                 {
                                     ed.WriteMessage("\n Exception message :" + ex.Message);
                                 }
