@@ -50,7 +50,7 @@ namespace CeeThreeDeeFree.BatchAddSurfaceProfiles
             GetProfileViewBandSetStyles();
             alignmentsToAdd = new List<AlignmentAdd>();
             GetAlignments();
-            if (alignmentsToAdd == null)
+            if (alignmentsToAdd.Count == 0)
                 statusMessage = "No Alignments Found in Drawing!";
             else
             {
