@@ -641,13 +641,16 @@ namespace CeeThreeDeeFree.BatchAddSurfaceProfiles
                     profileViewName = profileViewBaseName;
 
                     var profileViewIds = alignment.GetProfileViewIds();
+                    // A name proposed after a clash is checked again against every view, whatever
+                    // their order.
+                    var profileViewNames = profileViewIds.Cast<ObjectId>().Select(id => ((ProfileView)tr.GetObject(id, OpenMode.ForRead)).Name).ToList();
                     foreach (ObjectId pvid in profileViewIds)
                     {
                         using (ProfileView profileView = tr.GetObject(pvid, OpenMode.ForRead) as ProfileView)
                         {
                             if (profileView.Name == profileViewBaseName)
                             {
-                                while (profileView.Name == profileViewBaseName)
+                                while (profileViewNames.Contains(profileViewBaseName))
                                 {
                                     profileViewBaseName = alignment.Name + "_PV_" + profileFix.ToString();
                                     profileFix++;
