@@ -200,6 +200,8 @@ namespace CeeThreeDeeFree.BatchAddSurfaceProfiles
 
                             //Create the profile view
                             ObjectId profileViewId = ProfileView.Create(alignment.AlignmentID, pvLocation, profileViewName, bandSetStyleId, this.profileViewStyles[selectedProfileViewStyleIndex].ObjectId);
+                            // Create takes no layer, so the view is put on its layer here.
+                            ((ProfileView)tr.GetObject(profileViewId, OpenMode.ForWrite)).LayerId = profileViewLayerId;
 
                             //Commit the transaction
                             tr.Commit();
