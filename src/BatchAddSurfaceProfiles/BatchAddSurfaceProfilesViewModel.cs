@@ -240,7 +240,8 @@ namespace CeeThreeDeeFree.BatchAddSurfaceProfiles
         }
 
         /// <summary>
-        /// Stores the picked point with Z = 0. On cancel or a bad pick, the previous point is kept.
+        /// Stores the picked point, in world coordinates, with Z = 0. On cancel or a bad pick, the
+        /// previous point is kept.
         /// </summary>
         public void GetProfilesViewInsertionPoint()
         {
@@ -256,7 +257,9 @@ namespace CeeThreeDeeFree.BatchAddSurfaceProfiles
 
             if (res.Status == PromptStatus.OK)
             {
-                profileViewInsertionPoint = new Point3d(res.Value.X, res.Value.Y, 0);
+                // The pick comes in the current UCS, and the views are placed in world coordinates.
+                Point3d picked = res.Value.TransformBy(ed.CurrentUserCoordinateSystem);
+                profileViewInsertionPoint = new Point3d(picked.X, picked.Y, 0);
             }
             else
             {

@@ -388,6 +388,12 @@ namespace Autodesk.AutoCAD.EditorInput
             }
         }
 
+        /// <summary>
+        /// The stand-in's drawings have no user coordinate systems, so the current one is the
+        /// world's.
+        /// </summary>
+        public Matrix3d CurrentUserCoordinateSystem => Matrix3d.Identity;
+
         public PromptPointResult GetPoint(string message)
         {
             return GetPoint(new PromptPointOptions(message));

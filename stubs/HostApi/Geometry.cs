@@ -49,6 +49,13 @@ namespace Autodesk.AutoCAD.Geometry
             return Math.Sqrt((point.X - X) * (point.X - X) + (point.Y - Y) * (point.Y - Y) + (point.Z - Z) * (point.Z - Z));
         }
 
+        public Point3d TransformBy(Matrix3d leftSide)
+        {
+            Point3d p = this;
+            Func<int, double> row = i => leftSide[i, 0] * p.X + leftSide[i, 1] * p.Y + leftSide[i, 2] * p.Z + leftSide[i, 3];
+            return new Point3d(row(0) / row(3), row(1) / row(3), row(2) / row(3));
+        }
+
         public static bool operator ==(Point3d a, Point3d b)
         {
             return a.DistanceTo(b) <= 1e-10;
@@ -127,6 +134,23 @@ namespace Autodesk.AutoCAD.Geometry
 
         public Point3d MinPoint { get; }
         public Point3d MaxPoint { get; }
+    }
+
+    /// <summary>
+    /// A 4x4 transformation matrix, held row by row.
+    /// </summary>
+    public struct Matrix3d
+    {
+        private readonly double[] elements;
+
+        private Matrix3d(double[] elements)
+        {
+            this.elements = elements;
+        }
+
+        public static Matrix3d Identity => new Matrix3d(new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 });
+
+        public double this[int row, int column] => elements[row * 4 + column];
     }
 
     public class Point3dCollection : IEnumerable<Point3d>
