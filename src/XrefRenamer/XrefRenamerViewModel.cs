@@ -281,12 +281,13 @@ namespace CeeThreeDeeFree.XrefRenamer
         
 
         /// <summary>
-        /// A relative path such as ..\Base\site.dwg is resolved against the host drawing's folder;
-        /// Path.Combine returns pathToCheck unchanged when it is already absolute.
+        /// A relative path such as ..\Base\site.dwg is resolved against the folder of currentFile,
+        /// the drawing that holds the reference; Path.Combine returns pathToCheck unchanged when it
+        /// is already absolute.
         /// </summary>
         public bool FileExists(string currentFile, string pathToCheck)
         {
-            //Resolves the path against the host drawing's folder and checks that the file exists
+            //Resolves the path against the referencing drawing's folder and checks that the file exists
             string currentPath = Path.GetDirectoryName(currentFile);
             string testConcatenation = Path.Combine(currentPath, pathToCheck);
             string testStringFullPath = Path.GetFullPath(testConcatenation);
@@ -398,7 +399,7 @@ namespace CeeThreeDeeFree.XrefRenamer
                                     }
 
                                     // With the path we can look up the file that is being references
-                                    if (FileExists(file.DrawingPath, refPath))
+                                    if (FileExists(parentFile.DrawingPath, refPath))
                                     {
                                         resolved = "Resolved"; ;
                                     }
