@@ -125,9 +125,8 @@ namespace CeeThreeDeeFree.XrefRenamer
             {
                 folderContainingDwgs = folderBrowserDialog1.SelectedPath;
             }
-            // The last chosen folder is kept, so cancelling the dialog searches the previous
-            // folder again; the message appears only if no folder was ever chosen.
-            if (string.IsNullOrEmpty(folderContainingDwgs))
+            // Cancelling the dialog searches no folder, not even the one chosen before.
+            if (dr != DialogResult.OK || string.IsNullOrEmpty(folderContainingDwgs))
             {
                 // These assignments skip the property setter, so PropertyChanged is not raised;
                 // the control reads StatusMessage directly instead.
