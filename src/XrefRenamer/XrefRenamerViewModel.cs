@@ -170,6 +170,8 @@ namespace CeeThreeDeeFree.XrefRenamer
             }
 
             int progressCount = 00;
+            // The last drawing that couldn't be read, so that the summary tells of it.
+            string readFailure = "";
 
             foreach (DrawingFile df in dwgsToEdit)
             {
@@ -185,6 +187,10 @@ namespace CeeThreeDeeFree.XrefRenamer
                         refsToEdit.Add(d);
                     }
                 }
+                else
+                {
+                    readFailure = ". " + df.DrawingName + ": " + statusMessage;
+                }
             }
             // refsToEdit is never null at this point, so the summary branch always runs, reporting
             // 0 when nothing was found.
@@ -193,7 +199,7 @@ namespace CeeThreeDeeFree.XrefRenamer
                 // This assigns the same list, not a copy, so later edits to RefsToEdit also show
                 // up in RefsToEditOriginal.
                 refsToEditOriginal = refsToEdit;
-                statusMessage = refsToEdit.Count.ToString() + " xrefs found in "+ dwgsToEdit.Count.ToString() + " drawings. Now make reference changes and press Apply Changes";
+                statusMessage = refsToEdit.Count.ToString() + " xrefs found in "+ dwgsToEdit.Count.ToString() + " drawings. Now make reference changes and press Apply Changes" + readFailure;
             }
             else
             {
@@ -316,14 +322,15 @@ namespace CeeThreeDeeFree.XrefRenamer
                         // Set before the file is read, so the xref graph reflects resolved
                         // references when it is built.
                         db.ResolveXrefs(true, false);
-                        // If reading fails, xg stays null and an empty list is returned; the error
-                        // only reaches the status message.
+                        // If reading fails, null is returned, with the error in the status
+                        // message.
                         db.ReadDwgFile(file.DrawingPath, FileShare.Read, false, null);
                         xg = db.GetHostDwgXrefGraph(true);
                     }
                     catch (System.Exception ex)
                     {
                         statusMessage = "Failed to read xrefs - " + ex.Message;
+                        return null;
                     }
 
                     // Get the XRef Graph 
