@@ -110,6 +110,7 @@ namespace CeeThreeDeeFree.XrefRenamer
                     prop.DrawingPath = folderPath;
                 }
             }
+            dlg.Dispose();
 
         }
 
