@@ -50,7 +50,7 @@ namespace CeeThreeDeeFree.BatchAddSurfaceProfiles
             GetProfileViewBandSetStyles();
             alignmentsToAdd = new List<AlignmentAdd>();
             GetAlignments();
-            if (alignmentsToAdd == null)
+            if (alignmentsToAdd.Count == 0)
                 statusMessage = "No Alignments Found in Drawing!";
             else
             {
@@ -200,6 +200,8 @@ namespace CeeThreeDeeFree.BatchAddSurfaceProfiles
 
                             //Create the profile view
                             ObjectId profileViewId = ProfileView.Create(alignment.AlignmentID, pvLocation, profileViewName, bandSetStyleId, this.profileViewStyles[selectedProfileViewStyleIndex].ObjectId);
+                            // Create takes no layer, so the view is put on its layer here.
+                            ((ProfileView)tr.GetObject(profileViewId, OpenMode.ForWrite)).LayerId = profileViewLayerId;
 
                             //Commit the transaction
                             tr.Commit();
@@ -207,13 +209,16 @@ namespace CeeThreeDeeFree.BatchAddSurfaceProfiles
                             alignmentCount++;
                             profileviewid = profileViewId;
                         }
-                        catch (Autodesk.AutoCAD.Runtime.Exception ex)
+                        catch (System.Exception ex)
                         {
                             ed.WriteMessage("\n Exception message :" + ex.Message);
                         }
                     }
                     //Unlock document
                     docLock.Dispose();
+
+                    // Until a view has been created there are no extents to read.
+                    if (profileviewid.IsNull) continue;
 
                     // A separate read transaction, opened after the creating transaction has
                     // committed, reads the finished view's extents.
@@ -235,7 +240,8 @@ namespace CeeThreeDeeFree.BatchAddSurfaceProfiles
         }
 
         /// <summary>
-        /// Stores the picked point with Z = 0. On cancel or a bad pick, the previous point is kept.
+        /// Stores the picked point, in world coordinates, with Z = 0. On cancel or a bad pick, the
+        /// previous point is kept.
         /// </summary>
         public void GetProfilesViewInsertionPoint()
         {
@@ -251,7 +257,9 @@ namespace CeeThreeDeeFree.BatchAddSurfaceProfiles
 
             if (res.Status == PromptStatus.OK)
             {
-                profileViewInsertionPoint = new Point3d(res.Value.X, res.Value.Y, 0);
+                // The pick comes in the current UCS, and the views are placed in world coordinates.
+                Point3d picked = res.Value.TransformBy(ed.CurrentUserCoordinateSystem);
+                profileViewInsertionPoint = new Point3d(picked.X, picked.Y, 0);
             }
             else
             {
@@ -528,7 +536,7 @@ namespace CeeThreeDeeFree.BatchAddSurfaceProfiles
                                     }
 
                                 }
-                                catch (Autodesk.AutoCAD.Runtime.Exception ex)
+                                catch (System.Exception ex)
                                 {
                                     ed.WriteMessage("\n Exception message :" + ex.Message);
                                 }
@@ -638,13 +646,16 @@ namespace CeeThreeDeeFree.BatchAddSurfaceProfiles
                     profileViewName = profileViewBaseName;
 
                     var profileViewIds = alignment.GetProfileViewIds();
+                    // A name proposed after a clash is checked again against every view, whatever
+                    // their order.
+                    var profileViewNames = profileViewIds.Cast<ObjectId>().Select(id => ((ProfileView)tr.GetObject(id, OpenMode.ForRead)).Name).ToList();
                     foreach (ObjectId pvid in profileViewIds)
                     {
                         using (ProfileView profileView = tr.GetObject(pvid, OpenMode.ForRead) as ProfileView)
                         {
                             if (profileView.Name == profileViewBaseName)
                             {
-                                while (profileView.Name == profileViewBaseName)
+                                while (profileViewNames.Contains(profileViewBaseName))
                                 {
                                     profileViewBaseName = alignment.Name + "_PV_" + profileFix.ToString();
                                     profileFix++;

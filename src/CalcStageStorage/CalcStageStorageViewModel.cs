@@ -245,6 +245,12 @@ namespace CeeThreeDeeFree.CalcStageStorage
 				string volumeSurfaceName = CheckSurfaceName(stageStorageName_);
 
 				basinVolumeSurface = CreateVolumeSurface(volumeSurfaceName, basinSurface.ObjectId, basinWaterSurface, stageStorageStyle, storageIntervals, basinPolylineElevationOverride);
+
+				if(basinVolumeSurface.IsNull)
+				{
+					statusMessage = "Failed to create volume surface";
+					return;
+				}
 				// The command runs after this method returns, so the legend table exists only once
 				// AutoCAD processes it. Results must be read later through GetElevationTableData.
 				// The far-off point keeps the temporary table away from the drawing.
@@ -279,7 +285,11 @@ namespace CeeThreeDeeFree.CalcStageStorage
 
             PromptPointResult ppr = ed.GetPoint("\nEnter table insertion point");
 
-			if (ppr.Status != PromptStatus.OK) return;
+			if (ppr.Status != PromptStatus.OK)
+			{
+				loc.Dispose();
+				return;
+			}
 
 
 			using (Transaction tr = doc.TransactionManager.StartTransaction())
@@ -413,8 +423,13 @@ namespace CeeThreeDeeFree.CalcStageStorage
 
 			IList idscoll = CivilApplication.ActiveDocument.GetLegendTableIds();
 			// The newest legend table is taken as the one made by the command sent from
-			// GenerateStageStorage. If no legend table exists, the index is -1 and the lookup
-			// throws.
+			// GenerateStageStorage. If no legend table exists yet, nothing is read.
+			if (idscoll.Count == 0)
+			{
+				statusMessage = "No Legend Table Found. Press 'Get Table Data' once the legend table command has run";
+				loc.Dispose();
+				return;
+			}
 			int enti = idscoll.Count - 1;
 			ObjectId dId = (ObjectId)idscoll[enti];
 
@@ -715,11 +730,13 @@ namespace CeeThreeDeeFree.CalcStageStorage
 				catch (System.Exception ex)
 				{
 					ed.WriteMessage("Import failed: {0}", ex.Message);
+					loc.Dispose();
+					return ObjectId.Null;
 				}
 
 
-				// Commits even after a caught failure, so the returned id can point at a partly
-				// built surface. It stays null only if Create itself threw.
+				// A caught failure returns a null id before the commit, so a partly built surface
+				// is undone with the transaction.
 				tr.Commit();
 				loc.Dispose();
 
@@ -754,10 +771,9 @@ namespace CeeThreeDeeFree.CalcStageStorage
 						if (surface.Name == outputSurfaceName)
 						{
 
-							// The loop only retries against the surface that matched. A generated
-							// suffix name that another surface already uses, or one seen earlier
-							// in the loop, is not caught.
-							while (surface.Name == outputSurfaceName)
+							// The suffix goes up until no surface in the drawing uses the name, so a
+							// suffixed name that another surface already has is skipped too.
+							while (civdoc.GetSurfaceIds().Cast<ObjectId>().Any(id => ((Autodesk.Civil.DatabaseServices.Surface)tr.GetObject(id, OpenMode.ForRead)).Name == outputSurfaceName))
 							{
 								outputSurfaceName = surfaceNameToCheck + "_" + decider.ToString();
 
@@ -811,7 +827,7 @@ namespace CeeThreeDeeFree.CalcStageStorage
 						// Each band gets the next colour index from 10 up. This goes past 255 once
 						// there are more than 245 bands, a limit the 200-range cap in
 						// CalculateRanges stays under.
-						Autodesk.AutoCAD.Colors.Color rangeColor = Autodesk.AutoCAD.Colors.Color.FromColorIndex(Autodesk.AutoCAD.Colors.ColorMethod.ByLayer, (short)(10 + i));
+						Autodesk.AutoCAD.Colors.Color rangeColor = Autodesk.AutoCAD.Colors.Color.FromColorIndex(Autodesk.AutoCAD.Colors.ColorMethod.ByAci, (short)(10 + i));
 
 
 						elevationRanges[i] = new SurfaceAnalysisElevationData(basinRangeTop, basinRangeBottom, rangeColor);
@@ -824,6 +840,8 @@ namespace CeeThreeDeeFree.CalcStageStorage
 				catch (System.Exception ex)
 				{
 					ed.WriteMessage("Import failed: {0}", ex.Message);
+					loc.Dispose();
+					return ObjectId.Null;
 				}
 
 

@@ -1009,17 +1009,19 @@ namespace CeeThreeDeeFree.FindReplaceObjects
                 try
                 {
 
-                    // Feature lines are gathered site by site. Only feature lines that
-                    // GetFeatureLineIds returns for a site are reached in the entire-drawing case.
+                    // Feature lines are gathered site by site, then, on a last pass with no site,
+                    // those that belong to no site. The selection case takes the first pass only,
+                    // so it runs in a drawing with no sites too.
                     ObjectIdCollection siteids = civildoc.GetSiteIds();
+                    siteids.Add(ObjectId.Null);
 
                     foreach (ObjectId site in siteids)
                     {
-                        using (Site site1 = site.GetObject(OpenMode.ForWrite) as Site)
+                        using (Site site1 = site.IsNull ? null : site.GetObject(OpenMode.ForWrite) as Site)
                         {
                             if (changeEntireDrawing)
                             {
-                                grabbedTargetObjects = site1.GetFeatureLineIds();
+                                grabbedTargetObjects = site1 == null ? civildoc.GetSitelessFeatureLineIds() : site1.GetFeatureLineIds();
                                 
                             }
                             
@@ -1296,18 +1298,18 @@ namespace CeeThreeDeeFree.FindReplaceObjects
         /// Builds the replacement text for a name or description. Every occurrence of str_find is
         /// replaced, case-sensitively, then the prefix and suffix are applied. Example: "EG-OLD"
         /// with find "OLD", replace "NEW", prefix "P_" and suffix "_1" becomes "P_EG-NEW_1". The
-        /// prefix and suffix are attached only when the addprefix and addsuffix fields are set. The
-        /// addPrefix and addSuffix parameters are not read here.
+        /// prefix and suffix are attached only when the addPrefix and addSuffix parameters are set.
         /// </summary>
         public String GetNewName(String oldname, String str_find, String str_replace,
             String addPrefix_text, String addSuffix_text, Boolean addPrefix, Boolean addSuffix)
         {
-            // string.Replace throws on a null or empty str_find and on a null oldname. Inside the
-            // rename methods that exception lands in their catch block and ends the loop for every
-            // object after it.
-            String newname = oldname.Replace(str_find, str_replace);
-            if (addprefix) newname = addPrefix_text + newname;
-            if (addsuffix) newname = newname + addSuffix_text;
+            // An empty str_find replaces nothing, so only the prefix and suffix are added.
+            // string.Replace throws on a null str_find and on a null oldname. Inside the rename
+            // methods that exception lands in their catch block and ends the loop for every object
+            // after it.
+            String newname = str_find == "" ? oldname : oldname.Replace(str_find, str_replace);
+            if (addPrefix) newname = addPrefix_text + newname;
+            if (addSuffix) newname = newname + addSuffix_text;
 
             return newname;
         }

@@ -125,9 +125,8 @@ namespace CeeThreeDeeFree.XrefRenamer
             {
                 folderContainingDwgs = folderBrowserDialog1.SelectedPath;
             }
-            // The last chosen folder is kept, so cancelling the dialog searches the previous
-            // folder again; the message appears only if no folder was ever chosen.
-            if (string.IsNullOrEmpty(folderContainingDwgs))
+            // Cancelling the dialog searches no folder, not even the one chosen before.
+            if (dr != DialogResult.OK || string.IsNullOrEmpty(folderContainingDwgs))
             {
                 // These assignments skip the property setter, so PropertyChanged is not raised;
                 // the control reads StatusMessage directly instead.
@@ -171,6 +170,8 @@ namespace CeeThreeDeeFree.XrefRenamer
             }
 
             int progressCount = 00;
+            // The last drawing that couldn't be read, so that the summary tells of it.
+            string readFailure = "";
 
             foreach (DrawingFile df in dwgsToEdit)
             {
@@ -186,6 +187,10 @@ namespace CeeThreeDeeFree.XrefRenamer
                         refsToEdit.Add(d);
                     }
                 }
+                else
+                {
+                    readFailure = ". " + df.DrawingName + ": " + statusMessage;
+                }
             }
             // refsToEdit is never null at this point, so the summary branch always runs, reporting
             // 0 when nothing was found.
@@ -194,7 +199,7 @@ namespace CeeThreeDeeFree.XrefRenamer
                 // This assigns the same list, not a copy, so later edits to RefsToEdit also show
                 // up in RefsToEditOriginal.
                 refsToEditOriginal = refsToEdit;
-                statusMessage = refsToEdit.Count.ToString() + " xrefs found in "+ dwgsToEdit.Count.ToString() + " drawings. Now make reference changes and press Apply Changes";
+                statusMessage = refsToEdit.Count.ToString() + " xrefs found in "+ dwgsToEdit.Count.ToString() + " drawings. Now make reference changes and press Apply Changes" + readFailure;
             }
             else
             {
@@ -281,12 +286,13 @@ namespace CeeThreeDeeFree.XrefRenamer
         
 
         /// <summary>
-        /// A relative path such as ..\Base\site.dwg is resolved against the host drawing's folder;
-        /// Path.Combine returns pathToCheck unchanged when it is already absolute.
+        /// A relative path such as ..\Base\site.dwg is resolved against the folder of currentFile,
+        /// the drawing that holds the reference; Path.Combine returns pathToCheck unchanged when it
+        /// is already absolute.
         /// </summary>
         public bool FileExists(string currentFile, string pathToCheck)
         {
-            //Resolves the path against the host drawing's folder and checks that the file exists
+            //Resolves the path against the referencing drawing's folder and checks that the file exists
             string currentPath = Path.GetDirectoryName(currentFile);
             string testConcatenation = Path.Combine(currentPath, pathToCheck);
             string testStringFullPath = Path.GetFullPath(testConcatenation);
@@ -316,14 +322,15 @@ namespace CeeThreeDeeFree.XrefRenamer
                         // Set before the file is read, so the xref graph reflects resolved
                         // references when it is built.
                         db.ResolveXrefs(true, false);
-                        // If reading fails, xg stays null and an empty list is returned; the error
-                        // only reaches the status message.
+                        // If reading fails, null is returned, with the error in the status
+                        // message.
                         db.ReadDwgFile(file.DrawingPath, FileShare.Read, false, null);
                         xg = db.GetHostDwgXrefGraph(true);
                     }
                     catch (System.Exception ex)
                     {
                         statusMessage = "Failed to read xrefs - " + ex.Message;
+                        return null;
                     }
 
                     // Get the XRef Graph 
@@ -398,7 +405,7 @@ namespace CeeThreeDeeFree.XrefRenamer
                                     }
 
                                     // With the path we can look up the file that is being references
-                                    if (FileExists(file.DrawingPath, refPath))
+                                    if (FileExists(parentFile.DrawingPath, refPath))
                                     {
                                         resolved = "Resolved"; ;
                                     }
