@@ -456,7 +456,7 @@ namespace CeeThreeDeeFree
                                 tb.SetSize(values.Count + 2, 3);
                                 tb.SetRowHeight(3);
                                 tb.SetColumnWidth(15);
-                                tb.Position = pkr.Value;
+                                tb.Position = pkr.Value.TransformBy(ed.CurrentUserCoordinateSystem);
                                 tb.Cells[0, 0].TextHeight = 2.1;
                                 tb.Cells[0, 0].Value = "Alignment Relationship - " + main + " to " + compare;
                                 tb.Cells[0, 0].Alignment = CellAlignment.MiddleCenter;

@@ -144,7 +144,8 @@ namespace CeeThreeDeeFree
 			Editor ed = doc.Editor;
 			PromptPointResult pr = ed.GetPoint("\nPick a point inside a possible basin to analyze");
 			if (pr.Status != PromptStatus.OK) return;
-			Point3d point = pr.Value;
+			// The pick comes in the current UCS, and the surface is read in world coordinates.
+			Point3d point = pr.Value.TransformBy(ed.CurrentUserCoordinateSystem);
 
 			// The default of 500 drawing units is used when the distance prompt is cancelled or
 			// left empty.

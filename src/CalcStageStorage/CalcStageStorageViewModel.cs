@@ -306,7 +306,7 @@ namespace CeeThreeDeeFree.CalcStageStorage
                 stageStorageTable.SetColumnWidth(initialColumnWidth);
 
                 // Specify a location for the table
-                stageStorageTable.Position = ppr.Value;
+                stageStorageTable.Position = ppr.Value.TransformBy(ed.CurrentUserCoordinateSystem);
 
 
 				// Row 0 is the title and row 1 the headers; data rows are added at the end per
