@@ -436,6 +436,7 @@ namespace CeeThreeDeeFree.CalcStageStorage
 			Transaction tr = wdb.TransactionManager.StartTransaction();
 
 
+			using (loc)
 			using (tr)
 			{
 				BlockTableRecord currentSpace = (BlockTableRecord)tr.GetObject(wdb.CurrentSpaceId, OpenMode.ForWrite);
@@ -522,8 +523,6 @@ namespace CeeThreeDeeFree.CalcStageStorage
 			}
 
 			statusMessage = "All done.. press buttons etc.. yes the background is aqua.. i like it like that .. Pick another basin polyline to start again";
-
-			loc.Dispose();
 		}
 
 
