@@ -242,6 +242,13 @@ namespace CeeThreeDeeFree.CalcStageStorage
 				}
 
 				ObjectId stageStorageStyle = GetSurfaceElevationTableStyle(useImperial);
+
+				if(stageStorageStyle.IsNull)
+				{
+					statusMessage = "Failed to import the stage storage surface style";
+					return;
+				}
+
 				string volumeSurfaceName = CheckSurfaceName(stageStorageName_);
 
 				basinVolumeSurface = CreateVolumeSurface(volumeSurfaceName, basinSurface.ObjectId, basinWaterSurface, stageStorageStyle, storageIntervals, basinPolylineElevationOverride);
