@@ -607,7 +607,7 @@ namespace CeeThreeDeeFree
 							peo.SetRejectMessage("\nObject is not a TinSurface or TinVolumeSurface");
 							peo.AddAllowedClass(typeof(TinSurface), true);
 							peo.AddAllowedClass(typeof(TinVolumeSurface), true);
-							peo.Keywords.Add("Surface List");
+							peo.Keywords.Add("Surface", "Surface", "Surface List");
 							peo.AppendKeywordsToMessage = true;
 							PromptEntityResult per = edt.GetEntity(peo);
 

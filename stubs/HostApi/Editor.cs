@@ -43,6 +43,11 @@ namespace Autodesk.AutoCAD.EditorInput
             keywords.Add(new Keyword(globalAndLocalName.Split(' ')[0], globalAndLocalName));
         }
 
+        public void Add(string globalName, string localName, string displayName)
+        {
+            keywords.Add(new Keyword(globalName, displayName));
+        }
+
         internal Keyword Find(string answer)
         {
             return keywords.FirstOrDefault(k => string.Equals(k.GlobalName, answer, StringComparison.OrdinalIgnoreCase));
