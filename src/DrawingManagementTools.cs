@@ -327,22 +327,22 @@ namespace CeeThreeDeeFree
                     table.InsertRows(1, rowHeight, 1);
                     table.InsertColumns(0, columnWidthTable, columnCount-1);
 
-                    Cell headerRow = table.Cells[0, 0];
+                    Cell titleCell = table.Cells[0, 0];
                     // Set the value of a cell to a text string
-                    headerRow.Value = tableInfo[0];
-                    headerRow.Alignment = CellAlignment.MiddleCenter;
-                    headerRow.TextHeight = textSize;
+                    titleCell.Value = tableInfo[0];
+                    titleCell.Alignment = CellAlignment.MiddleCenter;
+                    titleCell.TextHeight = textSize;
 
 
                     string[] columns = tableInfo[1].Split('|');
                     for (int i = 0; i < columnCount; i++)
                     {
-                        Cell columnRow = table.Cells[1, i];
+                        Cell headerCell = table.Cells[1, i];
                         // This relies on the header string having columnCount parts, one per
                         // column style.
-                        columnRow.Value = columns[i];
-                        columnRow.Alignment = CellAlignment.MiddleCenter;
-                        columnRow.TextHeight = textSize;
+                        headerCell.Value = columns[i];
+                        headerCell.Alignment = CellAlignment.MiddleCenter;
+                        headerCell.TextHeight = textSize;
                     }
 
                     for (int i = 2; i < tableInfo.Count; i++)
@@ -353,10 +353,10 @@ namespace CeeThreeDeeFree
                         // parts than the table has columns indexes past the last column.
                         for (int r = table.Rows.Count - 1, c = 0; c < rows.Length; c++)
                         {
-                            Cell value = table.Cells[r, c];
-                            value.Value = rows[c];
-                            value.Alignment = CellAlignment.MiddleCenter;
-                            value.TextHeight = textSize;
+                            Cell cell = table.Cells[r, c];
+                            cell.Value = rows[c];
+                            cell.Alignment = CellAlignment.MiddleCenter;
+                            cell.TextHeight = textSize;
                         }
                     }
 
@@ -366,13 +366,13 @@ namespace CeeThreeDeeFree
                     transaction.AddNewlyCreatedDBObject(table, true);
 
                     var format = System.Windows.Forms.DataFormats.GetFormat(typeof(List<string>).FullName);
-                    var dto2 = new System.Windows.Forms.DataObject();
+                    var dataObject = new System.Windows.Forms.DataObject();
                     // The list is stored under a custom format named after the type, so only code
                     // that asks for that format can read it back. Plain text paste is not offered.
-                    dto2.SetData(format.Name, false, tableInfo);
+                    dataObject.SetData(format.Name, false, tableInfo);
                     // The second argument is false, so the clipboard data is released when the
                     // process exits.
-                    System.Windows.Forms.Clipboard.SetDataObject(dto2, false);
+                    System.Windows.Forms.Clipboard.SetDataObject(dataObject, false);
 
                     ed.WriteMessage("Table Data Copied to clipboard");
 
@@ -411,15 +411,15 @@ namespace CeeThreeDeeFree
             using (trans)
             {
 
-                Entity pol1 = trans.GetObject(firstResult.ObjectId, OpenMode.ForRead) as Entity;
-                Entity pol2 = trans.GetObject(secondResult.ObjectId, OpenMode.ForRead) as Entity;
+                Entity firstEntity = trans.GetObject(firstResult.ObjectId, OpenMode.ForRead) as Entity;
+                Entity secondEntity = trans.GetObject(secondResult.ObjectId, OpenMode.ForRead) as Entity;
                 try
                 {
 
-                    pol1.UpgradeOpen();
+                    firstEntity.UpgradeOpen();
                     // Only the first entity is opened for write. A swap failure is reported, and
                     // the transaction ends without a commit or the success message.
-                    pol1.SwapIdWith(secondResult.ObjectId, true, true);
+                    firstEntity.SwapIdWith(secondResult.ObjectId, true, true);
                 }
                 catch (Autodesk.AutoCAD.Runtime.Exception ex)
                 {
@@ -465,13 +465,13 @@ namespace CeeThreeDeeFree
             if (xrefRenamerPalette == null)
             {
                 // Display the palette, if not visible
-                XrefRenamer.XrefRenamerPaletteSet alignTableCreatorPalette = new XrefRenamer.XrefRenamerPaletteSet
+                XrefRenamer.XrefRenamerPaletteSet xrefRenamerPaletteSet = new XrefRenamer.XrefRenamerPaletteSet
                 {
                     Size = new System.Drawing.Size(800, 400),
                     Name = "Xref Renamer",
                     Visible = true
                 };
-                xrefRenamerPalette = alignTableCreatorPalette;
+                xrefRenamerPalette = xrefRenamerPaletteSet;
             }
             else
             {
@@ -482,13 +482,13 @@ namespace CeeThreeDeeFree
                 else
                 {
                     xrefRenamerPalette.Dispose();
-                    XrefRenamer.XrefRenamerPaletteSet alignTableCreatorPalette = new XrefRenamer.XrefRenamerPaletteSet
+                    XrefRenamer.XrefRenamerPaletteSet xrefRenamerPaletteSet = new XrefRenamer.XrefRenamerPaletteSet
                     {
                         Size = new System.Drawing.Size(800, 400),
                         Name = "Xref Renamer",
                         Visible = true
                     };
-                    xrefRenamerPalette = alignTableCreatorPalette;
+                    xrefRenamerPalette = xrefRenamerPaletteSet;
                     xrefRenamerPalette.Visible = true;
                 }
                 
