@@ -159,7 +159,7 @@ namespace CeeThreeDeeFree
 			CivSurf surface = PickAnySurface("Select a Surface to analyze");
 			if (surface == null) return;
 
-			List<double> list = new List<double>();
+			List<double> rimElevations = new List<double>();
 			double stepSize = 10;
 
 			// The bound of 361 with a step of 30 gives 13 rays, 0, 30 and so on up to 360. The
@@ -181,7 +181,7 @@ namespace CeeThreeDeeFree
 						0
 					);
 
-					double currentlevation = surface.FindElevationAtXY(currentPoint.X, currentPoint.Y);
+					double currentElevation = surface.FindElevationAtXY(currentPoint.X, currentPoint.Y);
 					double newElevation;
 					try
 					{
@@ -196,9 +196,9 @@ namespace CeeThreeDeeFree
 					// A ray stops at the first step where the ground starts to fall, and the
 					// elevation just before the drop is recorded as a possible rim height. A ray
 					// that only rises or stays level to the search limit records nothing.
-					if (newElevation < currentlevation)
+					if (newElevation < currentElevation)
 					{
-						list.Add(currentlevation);
+						rimElevations.Add(currentElevation);
 						break;
 					}
 					currentPoint = newPoint;
@@ -207,21 +207,21 @@ namespace CeeThreeDeeFree
 			}
 
 			// When no ray found a drop there is no rim elevation to take contours at.
-			if (list.Count == 0)
+			if (rimElevations.Count == 0)
 			{
 				ed.WriteMessage("\nNo basin found around the picked point");
 				return;
 			}
-			double averageValue = list.Average();
+			double averageValue = rimElevations.Average();
 
 			// Start a transaction to read the Civil 3D objects
-			Transaction tr_1 = db.TransactionManager.StartTransaction();
-			using (tr_1)
+			Transaction tr = db.TransactionManager.StartTransaction();
+			using (tr)
 			{
 				// Get the TinSurface object
 				if (surface.GetType() == typeof(TinSurface))
 				{
-					TinSurface tinSurface = tr_1.GetObject(surface.ObjectId, OpenMode.ForRead) as TinSurface;
+					TinSurface tinSurface = tr.GetObject(surface.ObjectId, OpenMode.ForRead) as TinSurface;
 
 					// Get the contours of the TinSurface at the specified elevation
 					ObjectIdCollection contourIds = tinSurface.ExtractContoursAt(averageValue);
@@ -232,7 +232,7 @@ namespace CeeThreeDeeFree
 						List<Polyline> polylines = new List<Polyline>();
 						foreach (ObjectId contourId in contourIds)
 						{
-							polylines.Add((Polyline)tr_1.GetObject(contourId, OpenMode.ForWrite));
+							polylines.Add((Polyline)tr.GetObject(contourId, OpenMode.ForWrite));
 						}
 
 						// The innermost closed contour around the picked point is the basin's
@@ -246,7 +246,7 @@ namespace CeeThreeDeeFree
 								contour.Erase();
 							}
 						}
-						tr_1.Commit();
+						tr.Commit();
 
 						if (basin != null)
 						{
@@ -367,8 +367,8 @@ namespace CeeThreeDeeFree
 							// Every "*" in the layer field is replaced with the new surface name,
 							// so "L-*" becomes "L-P-Pad". A row with fewer than five fields leaves
 							// myLayer null, and Replace then throws.
-							string abc = myLayer.Replace(wildcard, sfNewName);
-							string newlayer = CreateLayer(abc);
+							string layerName = myLayer.Replace(wildcard, sfNewName);
+							string newlayer = CreateLayer(layerName);
 							// A failure to create one surface is reported, and the remaining rows
 							// are still processed.
 							try
@@ -613,8 +613,8 @@ namespace CeeThreeDeeFree
 
 							if (per.Status == PromptStatus.OK)
 							{
-								Entity vent = (Entity)tr.GetObject(per.ObjectId, OpenMode.ForRead);
-								if (vent.GetType() == typeof(TinSurface))
+								Entity targetEntity = (Entity)tr.GetObject(per.ObjectId, OpenMode.ForRead);
+								if (targetEntity.GetType() == typeof(TinSurface))
 								{
 									TinSurface MysurfaceTarget = (TinSurface)tr.GetObject(per.ObjectId, OpenMode.ForWrite);
 									MysurfaceTarget.Analysis.SetContourData(surfaceAnalysisContourData);
