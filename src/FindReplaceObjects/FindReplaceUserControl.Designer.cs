@@ -163,7 +163,7 @@ namespace CeeThreeDeeFree.FindReplaceObjects
             this.checkBox_selectDeselect.TabIndex = 1;
             this.checkBox_selectDeselect.Text = "Select/Deselect All";
             this.checkBox_selectDeselect.UseVisualStyleBackColor = true;
-            this.checkBox_selectDeselect.CheckedChanged += new System.EventHandler(this.checkBox1_CheckedChanged);
+            this.checkBox_selectDeselect.CheckedChanged += new System.EventHandler(this.checkBox_selectDeselect_CheckedChanged);
             // 
             // checkedListBox_objectTypes
             // 

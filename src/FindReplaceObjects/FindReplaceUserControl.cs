@@ -34,8 +34,7 @@ namespace CeeThreeDeeFree.FindReplaceObjects
 
             // A height of 193 matches MinimumSize and cuts off below the buttons at y=119,
             // collapsing the dialog to the find and replace fields.
-            System.Drawing.Size s = new System.Drawing.Size(this.Width, 193);
-            this.Size = s;
+            this.Size = new System.Drawing.Size(this.Width, 193);
 
             button_expandOptions.Image = Properties.Resources.CTD_expandboxbutton;
             groupBox_objectTypes.Visible = false;
@@ -100,10 +99,10 @@ namespace CeeThreeDeeFree.FindReplaceObjects
             {
                 if (checkedListBox_objectTypes.GetItemChecked(i))
                 {
-                    string var = checkedListBox_objectTypes.Items[i].ToString();
+                    string objectType = checkedListBox_objectTypes.Items[i].ToString();
                     // The item text itself, such as "Points" or "PipeNetworks", is what goes to
                     // the view model, so these strings must match what it expects.
-                    findReplace.objectsToRename.Add(var);
+                    findReplace.objectsToRename.Add(objectType);
                 }
 
             }
@@ -167,8 +166,7 @@ namespace CeeThreeDeeFree.FindReplaceObjects
                 this.OnResize(e);
                 // A height of 383 reaches past the bottom of the option group boxes, which end at
                 // y=377.
-                System.Drawing.Size s = new System.Drawing.Size(this.Width, 383);
-                this.Size = s;
+                this.Size = new System.Drawing.Size(this.Width, 383);
 
                 ChangeStatus("Select Additional Options", 0);
                 button_expandOptions.Image = Properties.Resources.CTD_expandboxbutton_reverse;
@@ -184,8 +182,7 @@ namespace CeeThreeDeeFree.FindReplaceObjects
 
                 this.AutoSize = true;
                 this.OnResize(e);
-                System.Drawing.Size s = new System.Drawing.Size(this.Width, 193);
-                this.Size = s;
+                this.Size = new System.Drawing.Size(this.Width, 193);
 
                 ChangeStatus("Expand for more options...", 0);
                 button_expandOptions.Image = Properties.Resources.CTD_expandboxbutton;
@@ -196,7 +193,7 @@ namespace CeeThreeDeeFree.FindReplaceObjects
             }
         }
 
-        private void checkBox1_CheckedChanged(object sender, System.EventArgs e)
+        private void checkBox_selectDeselect_CheckedChanged(object sender, System.EventArgs e)
         {
             //check if all is checked
 

@@ -1015,13 +1015,13 @@ namespace CeeThreeDeeFree.FindReplaceObjects
                     ObjectIdCollection siteids = civildoc.GetSiteIds();
                     siteids.Add(ObjectId.Null);
 
-                    foreach (ObjectId site in siteids)
+                    foreach (ObjectId siteId in siteids)
                     {
-                        using (Site site1 = site.IsNull ? null : site.GetObject(OpenMode.ForWrite) as Site)
+                        using (Site site = siteId.IsNull ? null : siteId.GetObject(OpenMode.ForWrite) as Site)
                         {
                             if (changeEntireDrawing)
                             {
-                                grabbedTargetObjects = site1 == null ? civildoc.GetSitelessFeatureLineIds() : site1.GetFeatureLineIds();
+                                grabbedTargetObjects = site == null ? civildoc.GetSitelessFeatureLineIds() : site.GetFeatureLineIds();
                                 
                             }
                             
@@ -1334,36 +1334,36 @@ namespace CeeThreeDeeFree.FindReplaceObjects
         {
 
             form.Hide();
-            ObjectIdCollection OIC_COGO_POINTS = new ObjectIdCollection();
+            ObjectIdCollection selectedIds = new ObjectIdCollection();
 
-            PromptSelectionOptions options_Points = new PromptSelectionOptions();
-            options_Points.MessageForAdding = requesttext;
+            PromptSelectionOptions selectionOptions = new PromptSelectionOptions();
+            selectionOptions.MessageForAdding = requesttext;
             // Sub-selections are allowed, so ids of nested entities may be included. The type
             // filters in the rename methods discard anything that does not match.
-            options_Points.AllowSubSelections = true;
+            selectionOptions.AllowSubSelections = true;
 
-            PromptSelectionResult PSR_POINTS = ed.GetSelection(options_Points);
-            if (PSR_POINTS.Status == PromptStatus.OK)
+            PromptSelectionResult selectionResult = ed.GetSelection(selectionOptions);
+            if (selectionResult.Status == PromptStatus.OK)
             {
 
-                SelectionSet SS_Points = PSR_POINTS.Value;
+                SelectionSet selectionSet = selectionResult.Value;
 
-                foreach (SelectedObject VARIABLE in SS_Points)
+                foreach (SelectedObject selectedObject in selectionSet)
                 {
-                    OIC_COGO_POINTS.Add(VARIABLE.ObjectId);
+                    selectedIds.Add(selectedObject.ObjectId);
                 }
             }
             RefreshAutocad();
             
             // An empty selection is reported the same way as a cancelled prompt, and returns null
             // rather than an empty collection.
-            if(OIC_COGO_POINTS.Count > 0)
+            if(selectedIds.Count > 0)
             {
-                ed.WriteMessage("GetUserSelection::Selected " + OIC_COGO_POINTS.Count.ToString() + " Objects");
+                ed.WriteMessage("GetUserSelection::Selected " + selectedIds.Count.ToString() + " Objects");
                 RefreshAutocad();
                 
                 form.Show();
-                return OIC_COGO_POINTS;
+                return selectedIds;
             }
             
             else
