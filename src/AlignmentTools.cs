@@ -226,8 +226,7 @@ namespace CeeThreeDeeFree
                                         }
                                         // After the first curve, tanstart is updated on every
                                         // direction change, even when no new line was added.
-                                        var c = newAlign.Entities.LastEntity;
-                                        tanstart = c;
+                                        tanstart = newAlign.Entities.LastEntity;
                                         
                                         
                                     }
@@ -478,7 +477,7 @@ namespace CeeThreeDeeFree
                                     {
                                         
                                             tb.Cells[i, j].TextHeight = 1.4;
-                                            tb.Cells[i, j].Value = nums[j].ToString();
+                                            tb.Cells[i, j].Value = nums[j];
                                             tb.Cells[i, j].Alignment = CellAlignment.MiddleCenter;
                                         }
                                 }
