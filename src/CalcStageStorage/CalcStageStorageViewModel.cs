@@ -437,8 +437,7 @@ namespace CeeThreeDeeFree.CalcStageStorage
 				loc.Dispose();
 				return;
 			}
-			int enti = idscoll.Count - 1;
-			ObjectId dId = (ObjectId)idscoll[enti];
+			ObjectId legendTableId = (ObjectId)idscoll[idscoll.Count - 1];
 
 			Transaction tr = wdb.TransactionManager.StartTransaction();
 
@@ -449,7 +448,7 @@ namespace CeeThreeDeeFree.CalcStageStorage
 				BlockTableRecord currentSpace = (BlockTableRecord)tr.GetObject(wdb.CurrentSpaceId, OpenMode.ForWrite);
 				DBObjectCollection entsetshapes = new DBObjectCollection();
 
-				LegendTable table = tr.GetObject(dId, OpenMode.ForWrite) as LegendTable;
+				LegendTable table = tr.GetObject(legendTableId, OpenMode.ForWrite) as LegendTable;
 				table.Explode(entsetshapes);
 
 				DBObjectCollection entsetrows = new DBObjectCollection();
@@ -590,12 +589,12 @@ namespace CeeThreeDeeFree.CalcStageStorage
 			// round that to a 0.1m or 0.1ft increment for neatness.
 
 			double range = BasinMaxElevation - BasinMinElevation;
-			double minmax = 0.1;
+			double minimumInterval = 0.1;
 		
 			//Check intervals required for min max
-			if ((range / 100) < minmax)
+			if ((range / 100) < minimumInterval)
 			{
-				storageInterval = 0.1;
+				storageInterval = minimumInterval;
 				statusMessage = "Stage Storage will contain ~ " + Math.Round(range / storageInterval) + ". Press Generate Stage Storage to Calcualte";
 			}
 			else
@@ -912,7 +911,7 @@ namespace CeeThreeDeeFree.CalcStageStorage
 		{
 
 
-			string assemblydatacontents = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Autodesk\ApplicationPlugins\CeeThreeDeeFree.bundle\Contents\Resources\StageStorageTableStyles.dwg";
+			string stylesTemplatePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Autodesk\ApplicationPlugins\CeeThreeDeeFree.bundle\Contents\Resources\StageStorageTableStyles.dwg";
 			
 			Document doc = DocumentManager.DocumentManager.MdiActiveDocument;
 			Database db = doc.Database;
@@ -943,7 +942,7 @@ namespace CeeThreeDeeFree.CalcStageStorage
 					//imporet the style
 					using (Database tDb = new Database(false, true))
 					{
-						tDb.ReadDwgFile(assemblydatacontents, FileOpenMode.OpenForReadAndAllShare, false, null);
+						tDb.ReadDwgFile(stylesTemplatePath, FileOpenMode.OpenForReadAndAllShare, false, null);
 						CivilDocument cdt = CivilDocument.GetCivilDocument(tDb);
 
 
