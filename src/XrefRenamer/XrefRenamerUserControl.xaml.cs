@@ -104,10 +104,10 @@ namespace CeeThreeDeeFree.XrefRenamer
                 var cellInfos = referenceList.SelectedCells;
                 foreach (var cellInfo in cellInfos)
                 {
-                    var prop = (DrawingReference)cellInfo.Item;
+                    var reference = (DrawingReference)cellInfo.Item;
                     // Only the in-memory reference changes here; nothing is written to the drawing
                     // files.
-                    prop.DrawingPath = folderPath;
+                    reference.DrawingPath = folderPath;
                 }
             }
             dlg.Dispose();

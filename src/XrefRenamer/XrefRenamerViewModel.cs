@@ -41,7 +41,7 @@ namespace CeeThreeDeeFree.XrefRenamer
         private List<DrawingReference> refsToEdit;
         private List<DrawingReference> refsToEditOriginal;
         private string folderContainingDwgs;
-        private FolderBrowserDialog folderBrowserDialog1;
+        private FolderBrowserDialog folderBrowserDialog;
         private string statusMessage;
 
 
@@ -116,14 +116,14 @@ namespace CeeThreeDeeFree.XrefRenamer
                 }
             }
 
-            folderBrowserDialog1 = new FolderBrowserDialog();
+            folderBrowserDialog = new FolderBrowserDialog();
 
-            folderBrowserDialog1.Description = "Select a directory containing dwgs to extract references from";
-            folderBrowserDialog1.ShowNewFolderButton = false;
-            dr = folderBrowserDialog1.ShowDialog();
+            folderBrowserDialog.Description = "Select a directory containing dwgs to extract references from";
+            folderBrowserDialog.ShowNewFolderButton = false;
+            dr = folderBrowserDialog.ShowDialog();
             if (dr == DialogResult.OK)
             {
-                folderContainingDwgs = folderBrowserDialog1.SelectedPath;
+                folderContainingDwgs = folderBrowserDialog.SelectedPath;
             }
             // Cancelling the dialog searches no folder, not even the one chosen before.
             if (dr != DialogResult.OK || string.IsNullOrEmpty(folderContainingDwgs))
@@ -169,7 +169,7 @@ namespace CeeThreeDeeFree.XrefRenamer
                 refsToEdit = new List<DrawingReference>();
             }
 
-            int progressCount = 00;
+            int progressCount = 0;
             // The last drawing that couldn't be read, so that the summary tells of it.
             string readFailure = "";
 
@@ -407,7 +407,7 @@ namespace CeeThreeDeeFree.XrefRenamer
                                     // With the path we can look up the file that is being references
                                     if (FileExists(parentFile.DrawingPath, refPath))
                                     {
-                                        resolved = "Resolved"; ;
+                                        resolved = "Resolved";
                                     }
                                     else
                                     {
