@@ -457,9 +457,7 @@ namespace CeeThreeDeeFree.BatchAddSurfaceProfiles
         {
             var civilsettings = CivilApplication.ActiveDocument.Settings.GetSettings<SettingsProfile>();
 
-            var profileSuffixModifier = civilsettings.DefaultNameFormat.ToString();
-
-            return profileSuffixModifier;
+            return civilsettings.DefaultNameFormat.ToString();
         }
 
         /// <summary>
