@@ -33,9 +33,8 @@ namespace CeeThreeDeeFree
 			double length3D = 0.0;
 
 			int totalSelected = 0;
-			// Counts the objects that were measured, not a length; it gives the "n of m" shown to
-			// the user.
-			int totalLength = 0;
+			// Counts the objects that were measured; it gives the "n of m" shown to the user.
+			int totalValid = 0;
 
 			Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
 			Database db = doc.Database;
@@ -69,7 +68,7 @@ namespace CeeThreeDeeFree
 							// only 3D polylines and feature lines have a 2D length that differs from
 							// the 3D one.
 							length3D += l.Length;
-							totalLength++;
+							totalValid++;
 						}
 
 						if (ent.GetType() == typeof(Polyline))
@@ -77,7 +76,7 @@ namespace CeeThreeDeeFree
 							Polyline pl = (Polyline)tr.GetObject(id, OpenMode.ForRead);
 							length2D += pl.Length;
 							length3D += pl.Length;
-							totalLength++;
+							totalValid++;
 						}
 						if (ent.GetType() == typeof(Polyline3d))
 						{
@@ -93,24 +92,24 @@ namespace CeeThreeDeeFree
 							}
 							if (pl3.Closed) length2D += new Point2d(from.X, from.Y).GetDistanceTo(new Point2d(pl3.StartPoint.X, pl3.StartPoint.Y));
 							length3D += pl3.Length;
-							totalLength++;
+							totalValid++;
 						}
 						if (ent.GetType() == typeof(FeatureLine))
 						{
 							FeatureLine fl = (FeatureLine)tr.GetObject(id, OpenMode.ForRead);
 							length2D += fl.Length2D;
 							length3D += fl.Length3D;
-							totalLength++;
+							totalValid++;
 						}
 						if (ent.GetType() == typeof(Alignment))
 						{
 							Alignment al = (Alignment)tr.GetObject(id, OpenMode.ForRead);
 							length2D += al.Length;
 							length3D += al.Length;
-							totalLength++;
+							totalValid++;
 						}
 					}
-					ed.WriteMessage("\n" + totalLength.ToString() + " of " + totalSelected.ToString() + " where valid objects");
+					ed.WriteMessage("\n" + totalValid.ToString() + " of " + totalSelected.ToString() + " where valid objects");
 					ed.WriteMessage("\nTotal 3D Length = " + length3D.ToString());
 					ed.WriteMessage("\nTotal 2D Length = " + length2D.ToString() + " copied to clipboard...");
 					// The 2D total, not the 3D one, goes to the clipboard. WPF's clipboard needs
@@ -135,7 +134,7 @@ namespace CeeThreeDeeFree
 		{
 			double totalArea = 0.0;
 			int totalSelected = 0;
-			int totalLength = 0;
+			int totalValid = 0;
 
 			Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
 			Database db = doc.Database;
@@ -166,7 +165,7 @@ namespace CeeThreeDeeFree
 							if (pl.Closed)
 							{
 								totalArea += pl.Area;
-								totalLength++;
+								totalValid++;
 							}
 						}
 						if (ent.GetType() == typeof(Polyline3d))
@@ -175,7 +174,7 @@ namespace CeeThreeDeeFree
 							if (pl.Closed)
 							{
 								totalArea += pl.Area;
-								totalLength++;
+								totalValid++;
 							}
 
 						}
@@ -185,19 +184,19 @@ namespace CeeThreeDeeFree
 							if (fl.Closed)
 							{
 								totalArea += fl.Area;
-								totalLength++;
+								totalValid++;
 							}
 						}
 						if (ent.GetType() == typeof(Hatch))
 						{
-							Hatch pl = (Hatch)tr.GetObject(id, OpenMode.ForRead);
-							totalArea += pl.Area;
-							totalLength++;
+							Hatch hatch = (Hatch)tr.GetObject(id, OpenMode.ForRead);
+							totalArea += hatch.Area;
+							totalValid++;
 						}
 
 
 					}
-					ed.WriteMessage("\n" + totalLength.ToString() + " of " + totalSelected.ToString() + " where valid objects");
+					ed.WriteMessage("\n" + totalValid.ToString() + " of " + totalSelected.ToString() + " where valid objects");
 					ed.WriteMessage("\nTotal 2D area = " + totalArea.ToString() + " copied to clipboard...");
 					// ToString uses the current culture, so the copied number can have a comma as
 					// the decimal separator.
