@@ -982,12 +982,12 @@ namespace CeeThreeDeeFree
                 ts.AddNewlyCreatedDBObject(bridge, true);
 
                 // Open the original polylines and erase them
-                Polyline3d oldpl3d = ts.GetObject(pl1.ObjectId, OpenMode.ForWrite) as Polyline3d;
+                Polyline3d oldpl3d1 = ts.GetObject(pl1.ObjectId, OpenMode.ForWrite) as Polyline3d;
 
-                oldpl3d.Erase();
-                Polyline3d oldpl33d = ts.GetObject(pl2.ObjectId, OpenMode.ForWrite) as Polyline3d;
+                oldpl3d1.Erase();
+                Polyline3d oldpl3d2 = ts.GetObject(pl2.ObjectId, OpenMode.ForWrite) as Polyline3d;
 
-                oldpl33d.Erase();
+                oldpl3d2.Erase();
                 ts.Commit();
             }
             return bridge;
