@@ -29,8 +29,8 @@ namespace CeeThreeDeeFree
         /// </summary>
         public static string CreateLayer(string NewLayer)
         {
-            Document Mapp = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-            Database DwgDatabase = Mapp.Database;
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Database DwgDatabase = doc.Database;
 
             using (Transaction ActiveTransaction = DwgDatabase.TransactionManager.StartTransaction())
             {
@@ -60,8 +60,8 @@ namespace CeeThreeDeeFree
         /// </summary>
         public static bool DrawingImperialCheck()
         {
-            Document Mapp = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-            Database DwgDatabase = Mapp.Database;
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Database DwgDatabase = doc.Database;
             CivilDocument civDoc = CivilApplication.ActiveDocument;
             Autodesk.Civil.Settings.DrawingUnitType drawingUnitType = civDoc.Settings.DrawingSettings.UnitZoneSettings.DrawingUnits;
             if (drawingUnitType == Autodesk.Civil.Settings.DrawingUnitType.Feet)
@@ -147,7 +147,7 @@ namespace CeeThreeDeeFree
         public static string PromptUserString(string requestText)
         {
             // Prompt for the string
-            Document Mapp = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             // A newline and ": " are added around the request text. Spaces are allowed, so only
             // Enter ends input.
             PromptStringOptions pso = new PromptStringOptions("\n" + requestText + ": ");
@@ -155,7 +155,7 @@ namespace CeeThreeDeeFree
             // Allow spaces in the input
             pso.AllowSpaces = true;
 
-            PromptResult pr = Mapp.Editor.GetString(pso);
+            PromptResult pr = doc.Editor.GetString(pso);
             
             // StringResult is returned whatever the prompt status is, so a cancelled prompt gives
             // no separate signal.
@@ -170,8 +170,8 @@ namespace CeeThreeDeeFree
         /// </summary>
         public static AcDb.ObjectId GetSurfaceFromList(System.Type surfaceType)
         {
-            Document Mapp = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-            Database DwgDatabase = Mapp.Database;
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Database DwgDatabase = doc.Database;
             Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
 
             PromptEntityOptions opts = new PromptEntityOptions("\nSelect a " + surfaceType.Name + " or [Enter to pick from a list] : ");
@@ -213,8 +213,8 @@ namespace CeeThreeDeeFree
         /// </summary>
         public static TinSurface PickTinSurface(string requesttext)
         {
-            Document Mapp = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-            Database DwgDatabase = Mapp.Database;
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Database DwgDatabase = doc.Database;
             Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
             PromptEntityOptions opts = new PromptEntityOptions("\n" + requesttext + ": ");
             opts.SetRejectMessage("\nThe selected object is not a tin Surface.");
@@ -243,8 +243,8 @@ namespace CeeThreeDeeFree
 
         public static LegendTable PickLegendTable(string requesttext)
         {
-            Document Mapp = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-            Database DwgDatabase = Mapp.Database;
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Database DwgDatabase = doc.Database;
             Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
             PromptEntityOptions opts = new PromptEntityOptions("\n" + requesttext + ": ");
             opts.SetRejectMessage("\nThe selected object is not a legend table.");
@@ -278,9 +278,9 @@ namespace CeeThreeDeeFree
         /// </summary>
         public static AeccDb.Surface PickAnySurface(string requesttext)
         {
-            Document Mapp = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             CivilDocument civDoc = CivilApplication.ActiveDocument;
-            Database DwgDatabase = Mapp.Database;
+            Database DwgDatabase = doc.Database;
             Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
             PromptEntityOptions opts = new PromptEntityOptions("\n" + requesttext + ": ");
             opts.SetRejectMessage("\nThe selected object is not a Surface.");
@@ -314,9 +314,9 @@ namespace CeeThreeDeeFree
         /// </summary>
         public static List<AeccDb.TinSurface> GetAllTinSurfaces()
         {
-            Document Mapp = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             CivilDocument civDoc = CivilApplication.ActiveDocument;
-            Database dwgDatabase = Mapp.Database;
+            Database dwgDatabase = doc.Database;
             List<AeccDb.TinSurface> TinSurfaceList = new List<AeccDb.TinSurface>();
             IList surfaceids = new ArrayList();
             surfaceids = civDoc.GetSurfaceIds(); 
@@ -347,9 +347,9 @@ namespace CeeThreeDeeFree
         /// </summary>
         public static Tuple<double, double> SurfaceMinMaxElevationsInPolyline(AeccDb.TinSurface tinSurface, AcDb.Polyline polyline, double polylineElevationOverride = -99999)
         {
-            Document Mapp = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             CivilDocument civDoc = CivilApplication.ActiveDocument;
-            Database dwgDatabase = Mapp.Database;
+            Database dwgDatabase = doc.Database;
 
             // Create ObjectIdCollection to hold the surface template boundary
             ObjectIdCollection boundary = new ObjectIdCollection();
@@ -429,9 +429,9 @@ namespace CeeThreeDeeFree
         public static AcDb.Polyline PromptUserPolyline(string requesttext)
         {
             // Prompt for the entity selection
-            Document Mapp = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
-            Database dwgDatabase = Mapp.Database;
+            Database dwgDatabase = doc.Database;
             PromptEntityOptions opts = new PromptEntityOptions("\n" + requesttext + ": ");
             opts.SetRejectMessage("\nThe selected object is not a Polyline.");
 
@@ -462,9 +462,9 @@ namespace CeeThreeDeeFree
         public static AcDb.Polyline3d PromptUserPolylineAll(string requesttext)
         {
             // Prompt for the entity selection
-            Document Mapp = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
-            Database dwgDatabase = Mapp.Database;
+            Database dwgDatabase = doc.Database;
             PromptEntityOptions opts = new PromptEntityOptions("\n" + requesttext + ": ");
             opts.SetRejectMessage("\nThe selected object is not a line based object.");
 
@@ -540,9 +540,9 @@ namespace CeeThreeDeeFree
         /// </summary>
         public static AcDb.Polyline3d ConvertPolylineToPolyline3d(AcDb.Polyline polyline, bool eraseOriginal = false)
         {
-            Document Mapp = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             CivilDocument civDoc = CivilApplication.ActiveDocument;
-            Database dwgDatabase = Mapp.Database;
+            Database dwgDatabase = doc.Database;
             BlockTable tbl;
             BlockTableRecord btr;
             Polyline3d poly = null;
@@ -585,9 +585,9 @@ namespace CeeThreeDeeFree
         /// </summary>
         public static AcDb.Polyline3d ConvertLineToPolyline3d(AcDb.Line line, bool eraseOriginal = false)
         {
-            Document Mapp = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             CivilDocument civDoc = CivilApplication.ActiveDocument;
-            Database dwgDatabase = Mapp.Database;
+            Database dwgDatabase = doc.Database;
             BlockTable tbl;
             BlockTableRecord btr;
             Polyline3d poly = null;
@@ -626,9 +626,9 @@ namespace CeeThreeDeeFree
         /// </summary>
         public static AcDb.Polyline3d ConvertFeatureLineToPolyline3d(AeccDb.FeatureLine featureLine, bool eraseOriginal = false)
         {
-            Document Mapp = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             CivilDocument civDoc = CivilApplication.ActiveDocument;
-            Database dwgDatabase = Mapp.Database;
+            Database dwgDatabase = doc.Database;
             BlockTable tbl;
             BlockTableRecord btr;
             Polyline3d poly = null;
@@ -719,9 +719,9 @@ namespace CeeThreeDeeFree
         /// </summary>
         public static AcDb.Polyline3d ConvertAlignmentToPolyline3d(AeccDb.Alignment alignment, bool eraseOriginal = false, bool createEntities = true)
         {
-            Document Mapp = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             CivilDocument civDoc = CivilApplication.ActiveDocument;
-            Database dwgDatabase = Mapp.Database;
+            Database dwgDatabase = doc.Database;
             BlockTable tbl;
             BlockTableRecord btr;
             Polyline poly = null;
@@ -810,8 +810,8 @@ namespace CeeThreeDeeFree
 
         public static AcDb.Polyline3d JoinPolyline3dBridge(AcDb.Polyline3d pl1, AcDb.Polyline3d pl2)
         {
-            Document Mapp = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-            Database dwgDatabase = Mapp.Database;
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Database dwgDatabase = doc.Database;
 
             Polyline3d bridge = null;
             Point3dCollection bridgepoints = new Point3dCollection();
@@ -822,7 +822,7 @@ namespace CeeThreeDeeFree
             int pl2end = -1;
 
 
-            using (Transaction ts = Mapp.TransactionManager.StartTransaction())
+            using (Transaction ts = doc.TransactionManager.StartTransaction())
             {
                 // Get the modelspace
                 tbl = (BlockTable)ts.GetObject(dwgDatabase.BlockTableId, OpenMode.ForRead);
