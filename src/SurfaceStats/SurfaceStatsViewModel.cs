@@ -101,13 +101,13 @@ namespace CeeThreeDeeFree.SurfaceStats
                             // stale.
                             if (tinVolumeSurface.IsOutOfDate)
                             {
-                                Model.SurfaceResult tinSurfaceResult = new Model.SurfaceResult(surfaceId, tinVolumeSurface.Name+"(NEEDS REBUILD)", typeof(TinVolumeSurface));
-                                surfaceList.Add(tinSurfaceResult);
+                                Model.SurfaceResult volumeSurfaceResult = new Model.SurfaceResult(surfaceId, tinVolumeSurface.Name+"(NEEDS REBUILD)", typeof(TinVolumeSurface));
+                                surfaceList.Add(volumeSurfaceResult);
                             } else
                             {
-                                Model.SurfaceResult tinSurfaceResult = new Model.SurfaceResult(surfaceId, tinVolumeSurface.Name , typeof(TinVolumeSurface),
+                                Model.SurfaceResult volumeSurfaceResult = new Model.SurfaceResult(surfaceId, tinVolumeSurface.Name , typeof(TinVolumeSurface),
                                 tinVolumeSurface.GetGeneralProperties(), tinVolumeSurface.GetTinProperties(), tinVolumeSurface.GetVolumeProperties());
-                                surfaceList.Add(tinSurfaceResult);
+                                surfaceList.Add(volumeSurfaceResult);
                             }
                             
                         }
