@@ -185,9 +185,9 @@ namespace CeeThreeDeeFree.FindReplaceObjects
                         if (s == ObjectTypes.PipeNetworks.ToString())
                         {
                             //pipe networks
-                            int numreplacedpiprnetworks = FindAndReplacePipeNetworks(str_find, str_replace, changeEntireDrawing, userSelection,
+                            int numreplacedpipenetworks = FindAndReplacePipeNetworks(str_find, str_replace, changeEntireDrawing, userSelection,
                                 addprefix_text, addsuffix_text, changeDescriptions, addprefix, addsuffix);
-                            count_success += numreplacedpiprnetworks;
+                            count_success += numreplacedpipenetworks;
                         }
 
                         if (s == ObjectTypes.Pipes.ToString())
