@@ -239,7 +239,7 @@ namespace CeeThreeDeeFree
                                         // consecutive segments. Equal deltas mean a constant turn,
                                         // as along an arc. For example, directions 0.1000, 0.2000,
                                         // 0.3000 and 0.4000 give deltas of -0.1 each.
-                                        var initalD = Math.Round(poly.GetLineSegment2dAt(i).Direction.Angle, rdigits) - Math.Round(poly.GetLineSegment2dAt(i + 1).Direction.Angle, rdigits);
+                                        var initialD = Math.Round(poly.GetLineSegment2dAt(i).Direction.Angle, rdigits) - Math.Round(poly.GetLineSegment2dAt(i + 1).Direction.Angle, rdigits);
                                         var secondD = Math.Round(poly.GetLineSegment2dAt(i + 1).Direction.Angle, rdigits) - Math.Round(poly.GetLineSegment2dAt(i + 2).Direction.Angle, rdigits);
                                         var thirdD = Math.Round(poly.GetLineSegment2dAt(i + 2).Direction.Angle, rdigits) - Math.Round(poly.GetLineSegment2dAt(i + 3).Direction.Angle, rdigits);
                                         //Curve detector, when the middle 2 deltas are the same
@@ -310,7 +310,7 @@ namespace CeeThreeDeeFree
                                         {
                                             // A compound run ends when the first two deltas match
                                             // again.
-                                            if(initalD == secondD)
+                                            if(initialD == secondD)
                                             {
                                               deltaendpoint = i;
                                               deltacurve = false;  

@@ -208,7 +208,7 @@ namespace CeeThreeDeeFree
                     BlockReference newBlock = (BlockReference)objectCollection[0];
                     newBlock.Explode(objects);
 
-                    var objectesNeeded = objects.OfType<Entity>().Where(t => t is MText).Select(t => t as MText).ToList();
+                    var objectsNeeded = objects.OfType<Entity>().Where(t => t is MText).Select(t => t as MText).ToList();
 
                     // Next we will eliminate the (1.1000 = 1') scale information at the top of the drawing.
                     // If we don't eliminate this, then the rest of the data will not be accurate. Because the
@@ -221,7 +221,7 @@ namespace CeeThreeDeeFree
                     tableInfo.Add(style.Title);
                     // This relies on the first MText in explode order being the scale caption. If
                     // the order changes, a real cell is dropped instead.
-                    objectesNeeded.RemoveAt(0);
+                    objectsNeeded.RemoveAt(0);
 
                     //Getting Headers 
                     string headers = "";
@@ -240,11 +240,11 @@ namespace CeeThreeDeeFree
                     tableInfo.Add(headers);
 
                     // This value is not used after it is set.
-                    double tableTop = objectesNeeded[0].Location.Y;
+                    double tableTop = objectsNeeded[0].Location.Y;
 
                     // Sorted top to bottom, then left to right, so the rows come out in reading
                     // order.
-                    List<MText> sortedNeeded = objectesNeeded.OrderByDescending(item => item.Location.Y).ThenBy(item => item.Location.X).ToList();
+                    List<MText> sortedNeeded = objectsNeeded.OrderByDescending(item => item.Location.Y).ThenBy(item => item.Location.X).ToList();
 
                     //Need to sort column positions. This method is using the top row's x position to determine column start and end positions. This is because some civil tables exclude footer and texts. Occasionally the foter and blank cells will mess with the placement of multi-cell elements.
                     for(int i = 0; i < columnCount; i++)
